@@ -20,7 +20,7 @@ namespace ACPlus
 
             filters = Core.CharacterOptions["filters"] as OptionGroupList;
 
-            GUI.OptionsPane options = Core.OptionsWindow.Add(new GUI.OptionsPane("Filters", new Size(100,100)));
+            OptionsPane options = Core.OptionsWindow.Add(new OptionsPane("Filters", new Size(100,100)));
             GUI.ListBox list = options.Add(new GUI.ListBox("lstFilters", 0, 0, 0, 0));
             list.Spacing = 4;
             list.Margin = 4;

@@ -21,11 +21,17 @@ namespace ACPlus
         CharacterFilter cf = CoreManager.Current.CharacterFilter;
         WorldFilter wf = CoreManager.Current.WorldFilter;
         private SpellCaster _spellcaster;
-        private OptionGroupList _items;
+        /// <summary>
+        /// Read from the character options on each use, because the Buffs Manager starts before
+        /// this component and already asks for the enchanted items.
+        /// </summary>
+        private OptionGroupList _items
+        {
+            get { return Core.CharacterOptions.AddGroupList("itemenchants"); }
+        }
 
         internal override void Startup()
         {
-            _items = Core.CharacterOptions.AddGroupList("itemenchants");
             _spellcaster = PluginComponent.Core["Spellcaster"] as SpellCaster;
             _spellcaster.SpellCastText += new EventHandler<SpellCastTextEventArgs>(spellcaster_SpellCastText);
         }

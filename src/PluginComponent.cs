@@ -1,4 +1,3 @@
-using ACPlus.Data.Landscape;
 
 namespace ACPlus {
     public abstract class PluginComponent {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ACPlus.Data;
 using System.Text.RegularExpressions;
 using ACPlus.GUI;
 using System.Drawing;

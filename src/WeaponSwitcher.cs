@@ -39,7 +39,7 @@ namespace ACPlus
 
             _creatures = Core["Creature Database"] as CreatureDB;
 
-            Core.OptionsWindow.Add(new GUI.WeaponsList(options));
+            Core.OptionsWindow.Add(new WeaponsList(options));
         }
 
         internal override void Shutdown()

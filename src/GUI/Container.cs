@@ -34,6 +34,9 @@ namespace ACPlus.GUI {
         public Container(string name, int left, int top, int right, int bottom)
             : base(name, left, top, right, bottom) { }
 
+        public Container()
+            : this("", 0, 0, 0, 0) { }
+
         /// <summary>
         /// Occurs when a new element gets added to the container
         /// </summary>

@@ -36,6 +36,26 @@ namespace ACPlus.GUI
         PluginCore _core;
         List<Base> _movedToFront;
 
+        internal Manager(PluginCore core)
+            : base("manager", 0, 0, 0, 0)
+        {
+            _core = core;
+            _windows = new List<Base>();
+            _movedToFront = new List<Base>();
+            _pointingAt = new List<Element>();
+            // _3d is the first child, so windows in the 3D region get mouse events in its
+            // coordinates.
+            base.Add<Container>(_3d);
+            ControlAdded += HudManager_ControlAdded;
+            ControlRemoved += HudManager_ControlRemoved;
+            _3d.ControlAdded += HudManager_ControlAdded;
+            _3d.ControlRemoved += HudManager_ControlRemoved;
+            Invalidated += HudManager_Invalidated;
+            _tmrTicker.Timeout += tmrTicker_Timeout;
+            CoreManager.Current.CharacterFilter.LoginComplete += CharacterFilter_LoginComplete;
+            CoreManager.Current.CharacterFilter.Logoff += CharacterFilter_Logoff;
+        }
+
         void HudManager_ControlRemoved(object sender, HudControlEventArgs e)
         {
             // The cast throws InvalidCastException if the removed control is not a Base.

@@ -109,6 +109,10 @@ namespace ACPlus.GUI
         /// </summary>
         public override T Add<T>(T toAdd)
         {
+            // The frame is added to the window itself while the constructor builds it; later
+            // elements go to the client pane.
+            if (closeIcon == null)
+                return base.Add<T>(toAdd);
             return clientPane.Add<T>(toAdd);
         }
 
