@@ -128,6 +128,7 @@ namespace ACPlus
 
             OptionsPane optionsPane = PluginCore.Current.OptionsWindow.Add(new OptionsPane("Target hud", new System.Drawing.Size(100, 100)));
             optionsPane.Add(new CheckBox("chkEnabled", 4, 4, -4, 21, "Arial", 16, System.Drawing.Color.White, "Enabled", _enabled));
+            optionsPane.Add(new CheckBox("chkShowTarget", 4, 25, -4, 42, "Arial", 16, System.Drawing.Color.White, "Show target's target on radar", _showTargetsTarget));
         }
 
         private void OnHudPaint(object sender, HudPaintEventArgs e)

@@ -234,6 +234,17 @@ namespace ACPlus.GUI
                     //Process the event as needed
                     int newX = x;
                     int newY = y;
+                    // Elements the pointer has left get OnLeave, those it has entered OnEnter.
+                    List<Element> pointingAt = new List<Element>();
+                    FindPointingAt(this, x, y, pointingAt);
+                    foreach (Element element in _pointingAt)
+                        if (!pointingAt.Contains(element))
+                            element.OnLeave();
+                    foreach (Element element in pointingAt)
+                        if (!_pointingAt.Contains(element))
+                            element.OnEnter();
+                    _pointingAt = pointingAt;
+
                     // A drag started inside OnMouseEvent gets an OnDrag with zero offset on this
                     // same message.
                     OnMouseEvent(x, y, e);
@@ -252,8 +263,32 @@ namespace ACPlus.GUI
                         }
                     }
                     break;
+                case WM_KEYDOWN:
+                case WM_KEYUP:
+                case WM_CHAR:
+                    // Keys go to the focused element, whose handlers decide whether to eat them.
+                    if (_focussed != null)
+                        _focussed.OnKeyEvent(e);
+                    break;
             }
             #endregion
+        }
+
+        /// <summary>
+        /// Collects every visible element under the point, given in the container's client space,
+        /// the same way OnMouseEvent passes the point down.
+        /// </summary>
+        void FindPointingAt(Container container, int x, int y, List<Element> found)
+        {
+            foreach (Element child in container.Controls)
+            {
+                if (!child.Visible || !child.Position.Contains(x + container.Origin.X, y + container.Origin.Y))
+                    continue;
+                found.Add(child);
+                if (child is Container)
+                    FindPointingAt((Container)child, x + container.Origin.X - child.Position.X,
+                        y + container.Origin.Y - child.Position.Y, found);
+            }
         }
     }
 }
