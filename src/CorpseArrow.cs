@@ -28,6 +28,7 @@ namespace ACPlus
         {
             _blip.OnRadar = false;
             _blip = null;
+            _corpse.CorpseHighlightedChanged -= new EventHandler(corpse_CorpseHighlightedChanged);
         }
 
         private void corpse_CorpseHighlightedChanged(object sender, EventArgs e)
@@ -86,6 +87,7 @@ namespace ACPlus
         {
             _arrow.Visible = false;
             _arrow = null;
+            _corpse.CorpseHighlightedChanged -= new EventHandler(corpse_CorpseHighlightedChanged);
         }
 
         void manager_ArrowColorChanged(object sender, EventArgs e)

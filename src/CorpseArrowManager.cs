@@ -98,9 +98,9 @@ namespace ACPlus
 
         private void _corpseTracker_CorpseHighlightedChanged(object sender, CorpseEventArgs e)
         {
-            // Highlighting adds an arrow if missing; unhighlighting destroys it and drops the key,
-            // so a later highlight creates a fresh one.
-            if (e.Corpse.Highlighted)
+            // Highlighting adds an arrow if missing while arrows are shown; unhighlighting destroys
+            // it and drops the key, so a later highlight creates a fresh one.
+            if (e.Corpse.Highlighted && _optShowArrow)
             {
                 if (!_arrows.ContainsKey(e.Corpse.Guid))
                 {

@@ -103,7 +103,6 @@ namespace ACPlus
                 return;
             Corpse corpse = new Corpse(wo, _fellowship);
             _corpses.Add(wo.Id, corpse);
-            corpse.CorpseHighlightedChanged += new EventHandler(corpse_CorpseHighlightedChanged);
             corpse.CorpseOpened += new EventHandler(corpse_Unlisted);
             corpse.ManuallyRemovedChanged += new EventHandler(corpse_Unlisted);
             if (CorpseCreated != null)
@@ -120,7 +119,7 @@ namespace ACPlus
         {
             if (!_corpses.ContainsKey(e.Released.Id))
                 return;
-            _corpses[e.Released.Id].Highlighted = false;
+            Highlight(_corpses[e.Released.Id], false);
             _corpses.Remove(e.Released.Id);
         }
 
@@ -131,8 +130,8 @@ namespace ACPlus
                 return;
             Corpse corpse = _corpses[id];
             corpse.ReceivedIdent();
-            corpse.Highlighted = (_fellowship.IsFellow(corpse.KilledBy) || _fellowship.IsFellow(corpse.Name))
-                && !corpse.Opened && !corpse.ManuallyRemoved && corpse.Age > TimeSpan.Zero;
+            Highlight(corpse, (_fellowship.IsFellow(corpse.KilledBy) || _fellowship.IsFellow(corpse.Name))
+                && !corpse.Opened && !corpse.ManuallyRemoved && corpse.Age > TimeSpan.Zero);
         }
 
         private void HandleContainerOpened(Message message)
@@ -144,20 +143,26 @@ namespace ACPlus
 
         private void corpse_Unlisted(object sender, EventArgs e)
         {
-            (sender as Corpse).Highlighted = false;
+            Highlight(sender as Corpse, false);
         }
 
-        private void corpse_CorpseHighlightedChanged(object sender, EventArgs e)
+        /// <summary>
+        /// The corpse's own listeners, such as its arrow, hear of the change before this tracker's.
+        /// </summary>
+        private void Highlight(Corpse corpse, bool highlighted)
         {
+            if (corpse.Highlighted == highlighted)
+                return;
+            corpse.Highlighted = highlighted;
             if (CorpseHighlightedChanged != null)
-                CorpseHighlightedChanged(this, new CorpseEventArgs(sender as Corpse));
+                CorpseHighlightedChanged(this, new CorpseEventArgs(corpse));
         }
 
         private void OnTimer(object sender, EventArgs e)
         {
             foreach (Corpse corpse in _corpses.Values)
                 if (corpse.Highlighted && corpse.Age < TimeSpan.Zero)
-                    corpse.Highlighted = false;
+                    Highlight(corpse, false);
         }
     }
 }

@@ -136,6 +136,22 @@ namespace ACPlus.Tests
         }
 
         /// <summary>
+        /// Every element of the type somewhere under the container.
+        /// </summary>
+        internal static System.Collections.Generic.List<T> All<T>(Container container) where T : Element
+        {
+            System.Collections.Generic.List<T> found = new System.Collections.Generic.List<T>();
+            foreach (Element child in container.Controls)
+            {
+                if (child is T)
+                    found.Add((T)child);
+                if (child is Container)
+                    found.AddRange(All<T>((Container)child));
+            }
+            return found;
+        }
+
+        /// <summary>
         /// Opens the options window at a page by clicking its label.
         /// </summary>
         internal OptionsPane Page(string name)
