@@ -132,6 +132,8 @@ namespace ACPlus
                 _creatures.Add(wo.Id, new RadarBlip(_blipType, wo));
                 _highlightCount++;
             }
+            if (CountChanged != null)
+                CountChanged(this, EventArgs.Empty);
         }
 
         void _creatureOpts_Removed(object sender, OptionEventArgs e)
@@ -144,6 +146,8 @@ namespace ACPlus
                 _highlightCount--;
             }
             e.Option.Changed -= new EventHandler(creatureOpt_Changed);
+            if (CountChanged != null)
+                CountChanged(this, EventArgs.Empty);
         }
 
         public int Count

@@ -1,0 +1,74 @@
+using Decal.Adapter;
+using Xunit;
+
+namespace ACPlus.Tests
+{
+    /// <summary>
+    /// Keys reach the focused text box through the GUI manager, and the pointer's moves reach
+    /// what it enters and leaves.
+    /// </summary>
+    public class GuiInputTests
+    {
+        const int Backspace = 8, Enter = 13;
+
+        static void Type(string text)
+        {
+            foreach (char c in text)
+                ClientHost.WindowMessage(Game.WM_CHAR, c, 0);
+        }
+
+        [Fact]
+        public void TypingInVitalsTextBoxSetsMinimumSuccessRate()
+        {
+            using (Game game = new Game().LoggedIn())
+            {
+                Game.Click(Game.Find<GUI.TextBox>(game.Page("Vitals Management"), "txtMinDiff"));
+                ClientHost.WindowMessage(Game.WM_KEYDOWN, Backspace, 0);
+                ClientHost.WindowMessage(Game.WM_KEYDOWN, Backspace, 0);
+                Type("75");
+                ClientHost.WindowMessage(Game.WM_KEYDOWN, Enter, 0);
+
+                Assert.Equal(75, ((game.Plugin.CharacterOptions["maintainvitals"] as OptionGroup)["minimumdiff"] as Option<int>).Value);
+                // Once Enter has ended the editing, keys go nowhere.
+                Type("1");
+                Assert.Equal("75", Game.Find<GUI.TextBox>(game.Plugin.OptionsWindow, "txtMinDiff").Text);
+            }
+        }
+
+        [Fact]
+        public void PressedCloseIconIsReleasedWhenPointerLeavesIt()
+        {
+            using (Game game = new Game().LoggedIn())
+            {
+                game.Plugin.OptionsWindow.Visible = true;
+                Game.Wait(30);
+                GUI.Picture close = Game.Find<GUI.Picture>(game.Plugin.OptionsWindow, "imgClose");
+                System.Drawing.Point p = Game.Middle(close);
+                Game.Mouse(Game.WM_MOUSEMOVE, p.X, p.Y);
+                Game.Mouse(Game.WM_LBUTTONDOWN, p.X, p.Y);
+                Assert.Equal(0x610E, close.Image);
+
+                Game.Mouse(Game.WM_MOUSEMOVE, p.X - 100, p.Y + 100);
+                Assert.Equal(0x610D, close.Image);
+                Assert.True(game.Plugin.OptionsWindow.Visible);
+            }
+        }
+
+        [Fact]
+        public void RenamingProfileInEditorRenamesItsRow()
+        {
+            using (Game game = new Game().LoggedIn())
+            {
+                OptionsPane buffs = game.Page("Buffs");
+                Game.Click(Game.Find<GUI.Label>(buffs, "lblName"));
+                Game.Click(Game.Find<GUI.TextBox>(game.Plugin.GuiManager.GetControlByName("winProfile_Default") as GUI.Container, "txtProfile"));
+                Type(" Main");
+                Game.Wait(30);
+
+                BuffManager manager = game.Component<BuffManager>("Buffs Manager");
+                Assert.Equal("Default Main", manager.ActiveProfile.Name);
+                Assert.Equal("Default Main", Game.Find<GUI.Label>(buffs, "lblName").Text);
+            }
+        }
+    }
+}
