@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+using ACPlus.GUI;
+using Decal.Adapter;
+using Decal.Adapter.Wrappers;
+using Xunit;
+using static ACPlus.Tests.CreatureTests;
+
+namespace ACPlus.Tests
+{
+    public class LayoutTests
+    {
+        [Fact]
+        public void HorizontalSplitGivesFixedWidthsFirstAndSharesTheRestByWeight()
+        {
+            using (Game game = new Game().LoggedIn())
+            {
+                // 50, -11, 50: two halves around a fixed 11 pixels.
+                HorizontalSplit split = Game.Find<HorizontalSplit>(game.Page("Buffs"), "splBuffs");
+                int width = split.Position.Width, half = (int)Math.Round((width - 11) * 0.5);
+                Assert.Equal(new[] { 0, half, half, half + 11, half + 11, width },
+                    Enumerable.Range(0, 3).SelectMany(i => new[] { split[i].Position.Left, split[i].Position.Right }));
+            }
+        }
+
+        [Fact]
+        public void ListBoxStacksRowsWithSpacingInsideItsMarginAndClosesTheGapOfARemovedRow()
+        {
+            using (Game game = new Game().LoggedIn())
+            {
+                // Filters: rows 17 high, spacing 4, margin 4.
+                ListBox filters = Game.Find<ListBox>(game.Page("Filters"), "lstFilters");
+                Container content = Game.Find<Container>(filters, "container");
+                Assert.Equal(new[] { 4, 4, filters.Position.Width - 20 }, new[] { content.Position.Left, content.Position.Top, content.Position.Right });
+                Assert.Equal(new[] { 0, 21, 42 }, content.Controls.Take(3).Select(c => c.Position.Top));
+
+                Game.Spawn(Drudge, "Drudge", ObjectClass.Monster, 1, 1);
+                Game.Spawn(Mite, "Mite", ObjectClass.Monster, 2, 2);
+                OptionsPane page = game.Page("WeaponsList");
+                foreach (int creature in new[] { Drudge, Mite })
+                {
+                    ClientHost.Select(creature);
+                    Game.Click(Game.Find<Button>(page, "btnAdd"));
+                }
+                Game.Wait(30);
+                HorizontalSplit drudge = Game.Find<HorizontalSplit>(page, "spl_Drudge"), mite = Game.Find<HorizontalSplit>(page, "spl_Mite");
+                int top = drudge.Position.Top;
+                Assert.Equal(top + 16, mite.Position.Top);
+                Game.Click(Game.Find<Picture>(drudge[0], "picRemove"));
+                Game.Wait(30);
+                Assert.Null(Game.Find<HorizontalSplit>(page, "spl_Drudge"));
+                Assert.Equal(top, mite.Position.Top);
+            }
+        }
+    }
+}
