@@ -33,6 +33,8 @@ namespace ACPlus.Tests
             Directory.CreateDirectory(Path.Combine(Settings, "ACPlus"));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "src", "Creatures.xml"),
                 Path.Combine(Settings, "ACPlus", "Creatures.xml"), true);
+            // The stats service posts go to this machine, where nothing answers them.
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9/");
         }
 
         /// <summary>
