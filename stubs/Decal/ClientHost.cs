@@ -293,12 +293,18 @@ namespace Decal.Adapter
 
         /// <summary>
         /// The answer to an identify request: sets the values ("Key=value" texts), marks HasIdData, then delivers
-        /// game event 201 (message 0xF7B0 with event=201, object=id and the same fields).
+        /// game event 201 (message 0xF7B0 with event=201, object=id and the same fields). Fields that are no value
+        /// of an object, such as a creature's health, travel in the message only.
         /// </summary>
         public static void Identify(int id, params string[] fields)
         {
             WorldObject wo = Known(id);
-            wo.SetValues(fields);
+            foreach (string field in fields)
+            {
+                int split = field.IndexOf('=');
+                if (split > 0)
+                    wo.SetValue(field.Substring(0, split).Trim(), field.Substring(split + 1));
+            }
             wo.HasIdData = true;
             List<string> message = new List<string> { "event=201", "object=" + id.ToString(CultureInfo.InvariantCulture) };
             message.AddRange(fields);

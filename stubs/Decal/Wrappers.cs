@@ -463,11 +463,13 @@ namespace Decal.Adapter.Wrappers
                 int split = field.IndexOf('=');
                 if (split <= 0)
                     throw new ArgumentException("A value must read Key=value: " + field);
-                SetValue(field.Substring(0, split).Trim(), field.Substring(split + 1));
+                if (!SetValue(field.Substring(0, split).Trim(), field.Substring(split + 1)))
+                    throw new ArgumentException("Unknown value key: " + field.Substring(0, split));
             }
         }
 
-        private void SetValue(string name, string text)
+        /// <summary>Sets one "Key=value" text; false when the key is no value of an object.</summary>
+        internal bool SetValue(string name, string text)
         {
             LongValueKey longKey;
             DoubleValueKey doubleKey;
@@ -487,7 +489,8 @@ namespace Decal.Adapter.Wrappers
             else if (Enum.TryParse(name, false, out stringKey) && Enum.IsDefined(typeof(StringValueKey), stringKey))
                 strings[stringKey] = text;
             else
-                throw new ArgumentException("Unknown value key: " + name);
+                return false;
+            return true;
         }
 
         private static int ParseInt(string text)
