@@ -149,7 +149,7 @@ namespace ACPlus
                     // ItemEnchants with their recorded cast time. They must be added before the
                     // refresh below, because a full refresh keeps only entries whose ItemEnchant
                     // is set.
-                    activeBuffs.Add(b, ab);
+                    activeBuffs[b] = ab;
                 }
             }            
             RefreshActiveBuffs(SpellName.None);

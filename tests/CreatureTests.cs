@@ -134,14 +134,12 @@ namespace ACPlus.Tests
                     Assert.Equal("Acid", db.GetVuln("Drudge's Pet"));
                     db.SetVuln("Drudge's Pet", "Cold");
                     db.SetVuln("Mite", "Fire");
-                    ClientHost.Logoff();
-                }
-                using (Game game = new Game())
-                {
-                    CreatureDB db = game.Component<CreatureDB>("Creature Database");
-                    Assert.Equal("Cold", db.GetVuln("Drudge's Pet"));
-                    Assert.Equal("Fire", db.GetVuln("Mite"));
                     Assert.Equal("Unknown", db.GetVuln("Drudge"));
+                    ClientHost.Logoff();
+
+                    string saved = File.ReadAllText(DbPath);
+                    Assert.Contains("<creature name=\"Drudge's Pet\" vuln=\"Cold\" />", saved);
+                    Assert.Contains("<creature name=\"Mite\" vuln=\"Fire\" />", saved);
                 }
             }
             finally

@@ -30,6 +30,16 @@ namespace ACPlus.Tests
         static Game()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Settings);
+            FreshSettings();
+        }
+
+        /// <summary>
+        /// The settings folder as at the start: only the creature database.
+        /// </summary>
+        static void FreshSettings()
+        {
+            if (Directory.Exists(Path.Combine(Settings, "ACPlus")))
+                Directory.Delete(Path.Combine(Settings, "ACPlus"), true);
             Directory.CreateDirectory(Path.Combine(Settings, "ACPlus"));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "src", "Creatures.xml"),
                 Path.Combine(Settings, "ACPlus", "Creatures.xml"), true);
@@ -170,9 +180,22 @@ namespace ACPlus.Tests
             return ClientHost.Lines.Any(l => l.Contains(text));
         }
 
+        /// <summary>
+        /// Logs off first, as the game does, so the components shut down and none of their timers
+        /// outlives the test; then unloads and puts the settings folder back as it was.
+        /// </summary>
         public void Dispose()
         {
-            ClientHost.Reset();
+            try
+            {
+                if (CoreManager.Current.CharacterFilter.LoginStatus == 3)
+                    ClientHost.Logoff();
+            }
+            finally
+            {
+                ClientHost.Reset();
+                FreshSettings();
+            }
         }
     }
 }

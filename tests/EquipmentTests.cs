@@ -1,0 +1,53 @@
+using Decal.Adapter;
+using Decal.Adapter.Wrappers;
+using Xunit;
+
+namespace ACPlus.Tests
+{
+    public class EquipmentTests
+    {
+        const int Coat = 0x7010, Sword = 0x7011;
+
+        [Fact]
+        public void WornItemsAreTrackedIdentifiedAndReidentifiedAfterAManaStone()
+        {
+            using (Game game = new Game())
+            {
+                Game.Spawn(Coat, "Leather Coat", ObjectClass.Armor, 0, 0, "Container=" + Game.Me, "CurrentlyWornLocation=-1");
+                game.LoggedIn();
+                Equipment equipment = game.Component<Equipment>("Equipment Manager");
+                Assert.Contains("identify " + Coat, ClientHost.Lines);
+
+                Game.Spawn(Sword, "Sword", ObjectClass.MeleeWeapon, 0, 0, "Container=" + Game.Me);
+                ClientHost.ChangeObject(Sword, WorldChangeType.StorageChange, "EquippedSlots=0x1000000");
+                Assert.Equal(Sword, equipment.Weapon);
+                Assert.Contains("identify " + Sword, ClientHost.Lines);
+                Assert.Equal(0, equipment.ManaRemaining(Sword));
+                ClientHost.Identify(Sword, "MaximumMana=3000", "CurrentMana=2500", "ManaRateOfChange=-0.05");
+                Assert.Equal(501, equipment.ManaRemaining(Sword));   // 500 short of full, and one mana used since
+
+                ClientHost.Lines.Clear();
+                ClientHost.Chat(0, "The Mana Stone gives 500 points of mana to the following items: Sword.");
+                Assert.Contains("identify " + Sword, ClientHost.Lines);
+                Assert.DoesNotContain("identify " + Coat, ClientHost.Lines);
+
+                ClientHost.ChangeObject(Sword, WorldChangeType.StorageChange, "EquippedSlots=0");
+                Assert.Equal(-1, equipment.Weapon);
+                Assert.Equal(0, equipment.ManaRemaining(Sword));
+            }
+        }
+
+        [Fact]
+        public void ManaEstimateCountsTheDrainSinceTheIdentification()
+        {
+            using (Game game = new Game())
+            {
+                Game.Spawn(Sword, "Sword", ObjectClass.MeleeWeapon, 0, 0, "Container=" + Game.Me, "CurrentlyWornLocation=-1");
+                game.LoggedIn();
+                ClientHost.Identify(Sword, "MaximumMana=3000", "CurrentMana=2500", "ManaRateOfChange=-1");
+                Game.Wait(1100);
+                Assert.Equal(502, game.Component<Equipment>("Equipment Manager").ManaRemaining(Sword));   // one mana a second
+            }
+        }
+    }
+}
