@@ -110,6 +110,7 @@ namespace ACPlus
             foreach (string profileName in _profileOpts.Keys)
             {
                 profiles.Add(profileName, new BuffProfile(_profileOpts[profileName]));
+                profiles[profileName].NameChanged += profile_NameChanged;
             }
 
             // Set the active profile to the saved one - creating it if needed.
@@ -119,6 +120,7 @@ namespace ACPlus
                 // Startup always ends up with an active profile. A saved name with no stored
                 // profile gets an empty one, stored under the same name.
                 profiles.Add(_activeProfileOpt, new BuffProfile(_profileOpts.Add(_activeProfileOpt)));
+                profiles[_activeProfileOpt].NameChanged += profile_NameChanged;
             }
             _activeProfile = profiles[_activeProfileOpt];
 
@@ -208,7 +210,23 @@ namespace ACPlus
             }
             BuffProfile profile = new BuffProfile(_profileOpts.Add(name));
             profiles.Add(name, profile);
+            profile.NameChanged += profile_NameChanged;
             return profile;
+        }
+
+        /// <summary>
+        /// A renamed profile is filed again under its new name, and the active one is remembered
+        /// by it.
+        /// </summary>
+        private void profile_NameChanged(object sender, EventArgs e)
+        {
+            BuffProfile profile = sender as BuffProfile;
+            foreach (string name in new List<string>(profiles.Keys))
+                if (profiles[name] == profile)
+                    profiles.Remove(name);
+            profiles.Add(profile.Name, profile);
+            if (profile == _activeProfile)
+                _activeProfileOpt.Value = profile.Name;
         }
 
         private void _activeProfileOpt_Changed(object sender, EventArgs e)

@@ -24,7 +24,20 @@ namespace ACPlus
                 // Each group must have an index attribute, and repeated indexes make loading
                 // throw.
                 _options.Add(node.Attributes["index"].Value, new OptionGroup(node as XmlElement));
+                _options[node.Attributes["index"].Value].IndexChanged += group_IndexChanged;
             }
+        }
+
+        /// <summary>
+        /// A renamed group is filed again under its new index.
+        /// </summary>
+        private void group_IndexChanged(object sender, EventArgs e)
+        {
+            OptionGroup group = sender as OptionGroup;
+            foreach (string index in new List<string>(_options.Keys))
+                if (_options[index] == group)
+                    _options.Remove(index);
+            _options.Add(group.Index, group);
         }
 
         internal OptionGroupList(string name, XmlElement parent)
@@ -52,6 +65,7 @@ namespace ACPlus
             OptionGroup newOption = new OptionGroup("?" + index, _base);
             // The group is registered before Added fires, so handlers can look it up by index.
             _options.Add(index, newOption);
+            newOption.IndexChanged += group_IndexChanged;
 
             try
             {

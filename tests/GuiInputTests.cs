@@ -68,6 +68,15 @@ namespace ACPlus.Tests
                 BuffManager manager = game.Component<BuffManager>("Buffs Manager");
                 Assert.Equal("Default Main", manager.ActiveProfile.Name);
                 Assert.Equal("Default Main", Game.Find<GUI.Label>(buffs, "lblName").Text);
+
+                // The renamed profile is still found by its name: it can be made active again.
+                Game.Click(Game.Find<GUI.Button>(buffs, "btnAddNew"));
+                System.Collections.Generic.List<GUI.CheckBox> radios = Game.All<GUI.CheckBox>(Game.Find<GUI.ListBox>(buffs, "lstProfiles"));
+                Game.Click(radios[1]);
+                Assert.Equal("New Profile", manager.ActiveProfile.Name);
+                Game.Click(radios[0]);
+                Assert.Equal("Default Main", manager.ActiveProfile.Name);
+                Assert.Equal("Default Main", ((game.Plugin.CharacterOptions["buffs"] as OptionGroup)["activeprofile"] as Option<string>).Value);
             }
         }
     }
