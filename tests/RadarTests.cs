@@ -57,6 +57,25 @@ namespace ACPlus.Tests
         }
 
         [Fact]
+        public void SelectedMonstersTargetIsOnRadarWhenTargetsTargetIsShown()
+        {
+            using (Game game = new Game())
+            {
+                Game.Spawn(Drudge, "Drudge", ObjectClass.Monster, 0.01, 0);
+                Game.Spawn(Mite, "Friend", ObjectClass.Player, 0.02, 0);
+                game.LoggedIn();
+                Game.Click(Game.Find<GUI.CheckBox>(game.Page("Target hud"), "chkShowTarget"));
+                ClientHost.Receive(new Message(0xF74C, "object=" + Drudge, "animation_type=0", "animation_1=88", "targetid=" + Mite));
+
+                ClientHost.Select(Drudge);
+                Assert.Equal(new[] { "Friend" }, Blips("Target of Target (Player)"));
+                // Selecting what is no creature takes the blip away.
+                ClientHost.Select(0);
+                Assert.Empty(RadarService.Radar.Instance.Blips);
+            }
+        }
+
+        [Fact]
         public void HighlightedCorpseIsOnRadarWhenCorpsesAreShown()
         {
             using (Game game = new Game().LoggedIn())
