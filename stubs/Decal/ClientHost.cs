@@ -59,12 +59,6 @@ namespace Decal.Adapter
             get { return clientSize; }
         }
 
-        /// <summary>The huds that exist, in creation order.</summary>
-        public static IList<Hud> Huds
-        {
-            get { return PluginHost.Instance.Render.Huds; }
-        }
-
         /// <summary>The visible 3-D markers, in creation order.</summary>
         public static IList<D3DObj> Markers
         {
