@@ -249,18 +249,18 @@ namespace Example
         private static void Set(int id, List<string> fields)
         {
             WorldChangeType change = WorldChangeType.SizeChange;
+            string given = null;
             List<string> values = new List<string>();
             foreach (string field in fields)
             {
+                if (field.StartsWith("change="))
+                    given = field.Substring(7);
+                else
+                    values.Add(field);
                 if (field.StartsWith("EquippedSlots=") || field.StartsWith("Container=") || field.StartsWith("CurrentlyWornLocation="))
                     change = WorldChangeType.StorageChange;
-                if (!field.StartsWith("change="))
-                    values.Add(field);
             }
-            foreach (string field in fields)
-                if (field.StartsWith("change="))
-                    change = Enum<WorldChangeType>(field.Substring(7));
-            ClientHost.ChangeObject(id, change, values.ToArray());
+            ClientHost.ChangeObject(id, given == null ? change : Enum<WorldChangeType>(given), values.ToArray());
         }
 
         /// <summary>Without seconds, a fresh cast: the spell table's duration (no timer for an instant spell).</summary>
