@@ -314,14 +314,15 @@ namespace ACPlus
                     Buff newBuff = new Buff(active);
                     // Several enchantments can map to one buff. An entry at least as strong as the
                     // best castable spell, or at least as strong as the tracked one, replaces it
-                    // when it has -1 left or expires sooner. The tracked entry is then the one
-                    // that runs out first among those, so the rebuff isn't delayed by a longer
-                    // one.
+                    // when it has -1 left or expires sooner; one at least as strong as the best
+                    // also replaces a tracked one weaker than the best. The tracked entry is then
+                    // the one that runs out first among those, so the rebuff isn't delayed by a
+                    // longer one.
                     if (activeBuffs.ContainsKey(newBuff))
                     {
                         if (fs.SpellTable.GetById(spell.SpellId).Difficulty >= bestdiff)
                         {
-                            if (spell.TimeRemaining == -1 || activeBuffs[newBuff].TimeRemaining > spell.TimeRemaining)
+                            if (activeBuffs[newBuff].Difficulty < bestdiff || spell.TimeRemaining == -1 || activeBuffs[newBuff].TimeRemaining > spell.TimeRemaining)
                             {
                                 activeBuffs[newBuff] = new ActiveBuff(spell, cf.Id);
                             }
@@ -409,14 +410,14 @@ namespace ACPlus
                     {
                         continue;
                     }
-                    if (!activeBuffs.ContainsKey(actualBuff))
-                    {
-                        return buff;
-                    }
                     // A result of -1 from GetBestSpell is treated as "nothing castable", so the
                     // buff is never picked.
                     if (Spells.GetBestSpell(actualBuff.Spell, 60) == -1)
                         continue;
+                    if (!activeBuffs.ContainsKey(actualBuff))
+                    {
+                        return buff;
+                    }
                     if (activeBuffs[actualBuff].Difficulty < fs.SpellTable.GetById(Spells.GetBestSpell(actualBuff.Spell, 60)).Difficulty)
                     {
                         return buff;
@@ -821,12 +822,12 @@ namespace ACPlus
                     return false;
                 }
             }
+            if (Spells.GetBestSpell(toCheck.Spell, 60) == -1)
+                return false;
             if (!activeBuffs.ContainsKey(ActualBuff(toCheck)))
             {
                 return true;
             }
-            if (Spells.GetBestSpell(toCheck.Spell, 60) == -1)
-                return false;
             if (activeBuffs[ActualBuff(toCheck)].Difficulty < fs.SpellTable.GetById(Spells.GetBestSpell(toCheck.Spell, 60)).Difficulty)
             {
                 return true;

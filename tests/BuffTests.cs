@@ -166,6 +166,31 @@ namespace ACPlus.Tests
             }
         }
 
+        [Fact]
+        public void BestTierCastOverAWeakerOneIsNotDueAgain()
+        {
+            using (Game game = new Game())
+            {
+                Caster(game, SpellName.Strength, SpellName.Endurance);
+                ClientHost.AddEnchantment(2, 1000);
+                ClientHost.AddEnchantment(1328, 2400);
+                ClientHost.Hotkey("BuffOne");
+                Assert.Equal("cast 1350 " + Game.Me, ClientHost.Lines.Last());
+            }
+        }
+
+        [Fact]
+        public void BuffWithNothingCastableIsSkippedAndNotDue()
+        {
+            using (Game game = new Game())
+            {
+                BuffManager manager = Caster(game, SpellName.Coord, SpellName.Strength);
+                ClientHost.Hotkey("BuffOne");
+                Assert.Equal("cast 1328 " + Game.Me, ClientHost.Lines.Last());
+                Assert.Equal(1, manager.BuffsDue);
+            }
+        }
+
         [Theory]
         [InlineData(1328, 2000, 0, 0, 1350)]        // a missing buff comes first
         [InlineData(2, 2000, 1350, 1000, 1328)]     // then one weaker than the best castable tier
