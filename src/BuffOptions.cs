@@ -24,6 +24,11 @@ namespace ACPlus
         /// Every row's selector checkbox is added to this one group.
         /// </summary>
         private RadioGroup _group = new RadioGroup();
+        /// <summary>
+        /// Rows are numbered as they are added, so a row and its profile's edit window keep their
+        /// names when the profile is renamed.
+        /// </summary>
+        private int _rows;
 
         internal BuffOptions(OptionGroup options)
             : base("Buffs", new Size(400, 200))
@@ -119,19 +124,20 @@ namespace ACPlus
             BuffProfile profile = (sender as Label).Parent.Tag as BuffProfile;
 
             EditProfileWindow win;
-            // Edit windows are found by profile name, so an open window is reused instead of a
+            // Edit windows are found by their row's name, so an open window is reused instead of a
             // second one being added.
-            if (PluginCore.Current.GuiManager.Contains("winProfile_" + profile.Name))
-                win = PluginCore.Current.GuiManager.GetControlByName("winProfile_" + profile.Name) as EditProfileWindow;
+            string name = "winProfile_" + (sender as Label).Parent.Name;
+            if (PluginCore.Current.GuiManager.Contains(name))
+                win = PluginCore.Current.GuiManager.GetControlByName(name) as EditProfileWindow;
             else
-                win = PluginCore.Current.GuiManager.Add(new EditProfileWindow(profile));
+                win = PluginCore.Current.GuiManager.Add(new EditProfileWindow(profile, name));
 
             win.Visible = true;
         }
 
         private void AddProfile(BuffProfile profile)
         {
-            Container con = new Container("con" + profile.Name, 0, 0, 0, 17);
+            Container con = new Container("con" + _rows++, 0, 0, 0, 17);
 
             _lstProfiles.Add(con);
 

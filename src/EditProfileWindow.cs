@@ -26,11 +26,11 @@ namespace ACPlus
         WorldFilter _wf = CoreManager.Current.WorldFilter;
 
         /// <summary>
-        /// The window name comes from the profile name at creation. A later rename changes only the
+        /// The window name is given by BuffOptions for the profile's row. A rename changes only the
         /// title.
         /// </summary>
-        internal EditProfileWindow(BuffProfile profile)
-            : base("winProfile_" + profile.Name, new Rectangle(100, 100, 300, 300))
+        internal EditProfileWindow(BuffProfile profile, string name)
+            : base(name, new Rectangle(100, 100, 300, 300))
         {
             _player = PluginCore.Current["Player"] as Player;
             _profile = profile;

@@ -40,12 +40,12 @@ namespace ACPlus.Tests
                 OptionsPane page = game.Page("Buffs");
 
                 Game.Click(Game.Find<Button>(page, "btnAddNew"));
-                Container row = Game.Find<Container>(page, "conNew Profile");
+                Container row = Game.Find<Container>(page, "con1");
                 Game.Click(Game.Find<CheckBox>(row, "chkSelected"));
                 Assert.Equal("New Profile", manager.ActiveProfile.Name);
 
                 Game.Click(Game.Find<Label>(row, "lblName"));
-                Window edit = (Window)game.Plugin.GuiManager.GetControlByName("winProfile_New Profile");
+                Window edit = (Window)game.Plugin.GuiManager.GetControlByName("winProfile_con1");
                 Assert.True(edit.Visible);
                 Game.Wait(30);
                 Game.Click(Game.Find<CheckBox>(Game.Find<Container>(edit, "conStrength_" + Game.Me), "chkEnabled"));

@@ -60,23 +60,36 @@ namespace ACPlus.Tests
             using (Game game = new Game().LoggedIn())
             {
                 OptionsPane buffs = game.Page("Buffs");
-                Game.Click(Game.Find<GUI.Label>(buffs, "lblName"));
-                Game.Click(Game.Find<GUI.TextBox>(game.Plugin.GuiManager.GetControlByName("winProfile_Default") as GUI.Container, "txtProfile"));
+                Game.Click(Game.Find<GUI.Button>(buffs, "btnAddNew"));
+                GUI.Label renamed = Game.Find<GUI.Label>(Game.Find<GUI.Container>(buffs, "con1"), "lblName");
+                Game.Click(renamed);
+                GUI.Window editor = game.Plugin.GuiManager.GetControlByName("winProfile_con1") as GUI.Window;
+                Game.Click(Game.Find<GUI.TextBox>(editor, "txtProfile"));
                 Type(" Main");
                 Game.Wait(30);
+                Assert.Equal("New Profile Main", renamed.Text);
 
-                BuffManager manager = game.Component<BuffManager>("Buffs Manager");
-                Assert.Equal("Default Main", manager.ActiveProfile.Name);
-                Assert.Equal("Default Main", Game.Find<GUI.Label>(buffs, "lblName").Text);
+                // The old name is free again: a new profile takes it, with a row and an editor of its own,
+                // and the renamed profile's name opens its own editor again.
+                Game.Click(Game.Find<GUI.Button>(buffs, "btnAddNew"));
+                editor.Visible = false;
+                Game.Click(Game.Find<GUI.Label>(Game.Find<GUI.Container>(buffs, "con2"), "lblName"));
+                GUI.Window other = game.Plugin.GuiManager.GetControlByName("winProfile_con2") as GUI.Window;
+                Assert.Equal("Edit 'New Profile' profile", other.Title);
+                other.Visible = false;
+                Game.Click(renamed);
+                Assert.True(editor.Visible);
+                Assert.Equal("Edit 'New Profile Main' profile", editor.Title);
 
                 // The renamed profile is still found by its name: it can be made active again.
-                Game.Click(Game.Find<GUI.Button>(buffs, "btnAddNew"));
+                editor.Visible = false;
+                BuffManager manager = game.Component<BuffManager>("Buffs Manager");
                 System.Collections.Generic.List<GUI.CheckBox> radios = Game.All<GUI.CheckBox>(Game.Find<GUI.ListBox>(buffs, "lstProfiles"));
-                Game.Click(radios[1]);
+                Game.Click(radios[2]);
                 Assert.Equal("New Profile", manager.ActiveProfile.Name);
-                Game.Click(radios[0]);
-                Assert.Equal("Default Main", manager.ActiveProfile.Name);
-                Assert.Equal("Default Main", ((game.Plugin.CharacterOptions["buffs"] as OptionGroup)["activeprofile"] as Option<string>).Value);
+                Game.Click(radios[1]);
+                Assert.Equal("New Profile Main", manager.ActiveProfile.Name);
+                Assert.Equal("New Profile Main", ((game.Plugin.CharacterOptions["buffs"] as OptionGroup)["activeprofile"] as Option<string>).Value);
             }
         }
     }
