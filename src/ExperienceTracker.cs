@@ -64,8 +64,8 @@ namespace ACPlus
         {
             get
             {
-                // _sinceReset is refreshed only by ClearQueues and Reset, so this rate uses the
-                // elapsed time as of the last rolling read.
+                ClearQueues();
+
                 if (_sinceReset.TotalHours != 0)
                     return Math.Floor(_totalXP / _sinceReset.TotalHours);
                 else return 0;

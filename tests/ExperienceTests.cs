@@ -33,7 +33,11 @@ namespace ACPlus.Tests
 
                 Assert.Contains("chat 0 <AC+> Gained " + 1000.ToString("N0") + " experience.", ClientHost.Lines);
                 Assert.Contains("chat 0 <AC+> Passed skill check of 150 on Life Magic, 1375 XP gained, 125 to unassigned XP.", ClientHost.Lines);
-                Assert.True(tracker.RollingXPH > 0 && tracker.XPH > 0 && tracker.MyRollingXPH > 0);
+                // Within five minutes of the reset both rates divide by the time since it.
+                Game.Wait(50);
+                double xph = tracker.XPH;
+                Assert.InRange(tracker.RollingXPH, xph * 0.9, xph + 1);
+                Assert.True(tracker.MyRollingXPH > 0);
                 Assert.Equal(1375, tracker.MyTotalXP);
 
                 ClientHost.Type("/ac+ reset");
