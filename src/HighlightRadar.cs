@@ -22,8 +22,8 @@ namespace ACPlus
         private OptionList<bool> _creatureOpts;
         private Option<bool> _enabled;
         /// <summary>
-        /// Only OnCreateObject and OnReleaseObject raise CountChanged. Changes made by the
-        /// option-list handlers do not.
+        /// OnCreateObject, OnReleaseObject and the option list's Added and Removed handlers raise
+        /// CountChanged. creatureOpt_Changed leaves the count alone.
         /// </summary>
         private int _highlightCount;
 

@@ -3,7 +3,6 @@ using Decal.Adapter.Wrappers;
 
 namespace ACPlus
 {
-
     /// <summary>
     /// Invoked with a single Message.
     /// </summary>

@@ -1,4 +1,3 @@
-
 namespace ACPlus {
     public abstract class PluginComponent {
         protected internal static PluginCore Core {

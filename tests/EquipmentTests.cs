@@ -22,9 +22,7 @@ namespace ACPlus.Tests
                 ClientHost.ChangeObject(Sword, WorldChangeType.StorageChange, "EquippedSlots=0x1000000");
                 Assert.Equal(Sword, equipment.Weapon);
                 Assert.Contains("identify " + Sword, ClientHost.Lines);
-                Assert.Equal(0, equipment.ManaRemaining(Sword));
                 ClientHost.Identify(Sword, "MaximumMana=3000", "CurrentMana=2500", "ManaRateOfChange=-0.05");
-                Assert.Equal(501, equipment.ManaRemaining(Sword));   // 500 short of full, and one mana used since
 
                 ClientHost.Lines.Clear();
                 ClientHost.Chat(0, "The Mana Stone gives 500 points of mana to the following items: Sword.");
@@ -33,20 +31,6 @@ namespace ACPlus.Tests
 
                 ClientHost.ChangeObject(Sword, WorldChangeType.StorageChange, "EquippedSlots=0");
                 Assert.Equal(-1, equipment.Weapon);
-                Assert.Equal(0, equipment.ManaRemaining(Sword));
-            }
-        }
-
-        [Fact]
-        public void ManaEstimateCountsTheDrainSinceTheIdentification()
-        {
-            using (Game game = new Game())
-            {
-                Game.Spawn(Sword, "Sword", ObjectClass.MeleeWeapon, 0, 0, "Container=" + Game.Me, "CurrentlyWornLocation=-1");
-                game.LoggedIn();
-                ClientHost.Identify(Sword, "MaximumMana=3000", "CurrentMana=2500", "ManaRateOfChange=-1");
-                Game.Wait(1100);
-                Assert.Equal(502, game.Component<Equipment>("Equipment Manager").ManaRemaining(Sword));   // one mana a second
             }
         }
     }

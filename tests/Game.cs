@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -55,7 +56,7 @@ namespace ACPlus.Tests
             ClientHost.Reset();
             RadarService.Radar.Instance.Clear();
             ClientHost.SetCharacter(Me, "Tester", "Testserver", 1234, 100000);
-            CoreManager.Current.WorldFilter[Me].SetCoordinates(0, 0);
+            CoreManager.Current.WorldFilter[Me].SetValues("EastWest=0", "NorthSouth=0");
             Plugin = (PluginCore)ClientHost.Load(typeof(PluginCore));
         }
 
@@ -77,7 +78,8 @@ namespace ACPlus.Tests
         internal static WorldObject Spawn(int id, string name, ObjectClass objectClass, double eastWest, double northSouth, params string[] fields)
         {
             WorldObject wo = new WorldObject(id, name, objectClass);
-            wo.SetCoordinates(eastWest, northSouth);
+            wo.SetValues("EastWest=" + eastWest.ToString("R", CultureInfo.InvariantCulture),
+                "NorthSouth=" + northSouth.ToString("R", CultureInfo.InvariantCulture));
             wo.SetValues(fields);
             return ClientHost.AddObject(wo);
         }

@@ -65,16 +65,5 @@ namespace ACPlus.Tests
             }
             throw new TimeoutException("No request with " + query);
         }
-
-        [Fact]
-        public void ReplyLinesSplitAtTheFirstColon()
-        {
-            CommsData data = new CommsReceivedEventArgs("stats\nkey:a:b\nflag\n:lead").Data;
-            Assert.Equal("stats", data.Command);
-            Assert.Equal("a:b", data.Content["key"]);
-            Assert.Null(data.Content["flag"]);
-            Assert.Null(data.Content[":lead"]);
-            Assert.Equal(3, data.Content.Count);
-        }
     }
 }

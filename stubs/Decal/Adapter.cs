@@ -38,8 +38,8 @@ namespace Decal.Adapter
             get { return PluginHost.Instance; }
         }
 
-        /// <summary>Messages the client sends to the server.</summary>
-        protected event EventHandler<NetworkMessageEventArgs> ClientDispatch;
+        /// <summary>Messages the client sends to the server; the stand-in's client sends none, so no handler is kept.</summary>
+        protected event EventHandler<NetworkMessageEventArgs> ClientDispatch { add { } remove { } }
 
         /// <summary>Raised after the graphics device was reset (e.g. the window was resized); huds must be made anew.</summary>
         protected event EventHandler GraphicsReset;
@@ -52,13 +52,6 @@ namespace Decal.Adapter
         internal void RunShutdown()
         {
             Shutdown();
-        }
-
-        internal void RaiseClientDispatch(Message message)
-        {
-            EventHandler<NetworkMessageEventArgs> handler = ClientDispatch;
-            if (handler != null)
-                handler(this, new NetworkMessageEventArgs(message));
         }
 
         internal void RaiseGraphicsReset()

@@ -311,13 +311,6 @@ namespace Decal.Adapter
             Core.RaiseMessageProcessed(message);
         }
 
-        /// <summary>A message the client sends: raises each loaded plugin's ClientDispatch.</summary>
-        public static void Dispatch(Message message)
-        {
-            foreach (PluginBase plugin in plugins.ToArray())
-                plugin.RaiseClientDispatch(message);
-        }
-
         /// <summary>A chat line from the game: raises ChatBoxMessage; a line not eaten is written out. Returns whether it was eaten.</summary>
         public static bool Chat(int color, string text, int target = 0)
         {

@@ -27,11 +27,6 @@ namespace Decal.Adapter.Wrappers
             huds.Remove(hud);
         }
 
-        internal IList<Hud> Huds
-        {
-            get { return huds.AsReadOnly(); }
-        }
-
         internal void Clear()
         {
             huds.Clear();

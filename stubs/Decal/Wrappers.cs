@@ -392,12 +392,6 @@ namespace Decal.Adapter.Wrappers
             return new CoordsObject(eastWest, northSouth);
         }
 
-        public void SetCoordinates(double eastWest, double northSouth)
-        {
-            this.eastWest = eastWest;
-            this.northSouth = northSouth;
-        }
-
         public int Values(LongValueKey key)
         {
             return Values(key, 0);
@@ -434,21 +428,6 @@ namespace Decal.Adapter.Wrappers
         public bool Exists(DoubleValueKey key)
         {
             return doubles.ContainsKey(key);
-        }
-
-        public void SetValue(LongValueKey key, int value)
-        {
-            longs[key] = value;
-        }
-
-        public void SetValue(DoubleValueKey key, double value)
-        {
-            doubles[key] = value;
-        }
-
-        public void SetValue(StringValueKey key, string value)
-        {
-            strings[key] = value;
         }
 
         /// <summary>
