@@ -51,8 +51,9 @@ namespace ACPlus
         private static void Send(string command, Dictionary<string, string> content)
         {
             // Each call queues one item and starts one thread, so each thread dequeues exactly one
-            // item.
-            PendingUpload.Enqueue(new CommsData { Command = command, Content = content });
+            // item. The queue is locked, since the threads dequeue while later sends enqueue.
+            lock (PendingUpload)
+                PendingUpload.Enqueue(new CommsData { Command = command, Content = content });
             ThreadStart ts = ThreadPost;
             Thread thread = new Thread(ts);
             thread.Start();
@@ -63,7 +64,9 @@ namespace ACPlus
             // Any failure, including an unreadable reply, is dropped without retry.
             try
             {
-                CommsData commsData = PendingUpload.Dequeue();
+                CommsData commsData;
+                lock (PendingUpload)
+                    commsData = PendingUpload.Dequeue();
 
                 // The command travels in the query string and the fields travel in the body.
                 WebRequest req = WebRequest.Create(Url + "?" + commsData.Command);

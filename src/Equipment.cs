@@ -111,9 +111,9 @@ namespace ACPlus {
             if (!_equippedItems.ContainsKey(objectId)) return 0;
             WorldObject wo = _equippedItems[objectId];
             if (!wo.HasIdData) return 0;
-            int maxMana = wo.Values(LongValueKey.MaximumMana, 0);
             int currMana = wo.Values(LongValueKey.CurrentMana, 0);
-            TimeSpan since = DateTime.Now - _lastIDTime[objectId];
+            // Without a message 201 since startup no drain is estimated.
+            TimeSpan since = LastIDTime(objectId).HasValue ? DateTime.Now - _lastIDTime[objectId] : TimeSpan.Zero;
 
             // The cast to int happens before the *5. With a rate of -0.05, ticksInterval =
             // ceil(4)*5 = 20 and cpm = floor(0.25) = 0, which is raised to 1. That is one mana per
@@ -121,11 +121,12 @@ namespace ACPlus {
             int ticksInterval = (int)Math.Ceiling(-0.2 / wo.Values(DoubleValueKey.ManaRateOfChange, 1.0)) * 5;
             int cpm = (int)Math.Floor(-5 * wo.Values(DoubleValueKey.ManaRateOfChange, 1.0));
             if (cpm < 1) cpm = 1;
+            // A rate of 0 or more, or none (read as 1.0), gives ticksInterval 0: no drain.
+            if (ticksInterval < 1) return currMana;
 
-            // This is max minus the estimated current mana, that is, the amount missing from full.
-            // For example, with max 3000, current 2500 and 100 s since the ID at 1 per 20 s, it
-            // returns 3000-(2500-5) = 505.
-            return maxMana - (currMana - (int)Math.Ceiling(since.TotalSeconds * cpm / ticksInterval));
+            // The estimated current mana. For example, with current 2500 and 100 s since the ID at
+            // 1 per 20 s, it returns 2500-5 = 2495.
+            return currMana - (int)Math.Ceiling(since.TotalSeconds * cpm / ticksInterval);
         }
 
         /// <summary>

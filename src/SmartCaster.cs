@@ -197,10 +197,10 @@ namespace ACPlus
                         spells = new SpellName[] { spells[6] };
                         break;
                     default:
-                        // The imbue value defaults to 0 when absent, which matches none of these
-                        // cases. The cases map to the same indexes as the weakness names, though
-                        // listed in a different order.
-                        switch (activeWand.Values(LongValueKey.Imbued, 0))
+                        // The imbue value defaults to 0 when absent or when no caster is wielded,
+                        // which matches none of these cases. The cases map to the same indexes as
+                        // the weakness names, though listed in a different order.
+                        switch (activeWand == null ? 0 : activeWand.Values(LongValueKey.Imbued, 0))
                         {
                             case (int)ImbueEffectType.SlashingVulnerability:
                                 spells = new SpellName[] { spells[0] };

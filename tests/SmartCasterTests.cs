@@ -105,6 +105,24 @@ namespace ACPlus.Tests
                 ClientHost.Hotkey("Imperil");
                 Assert.True(Game.Said("<AC+> No suitable spell to use."));
                 Assert.Empty(Casts());
+
+                ClientHost.Lines.Clear();
+                ClientHost.ChangeObject(Wand, WorldChangeType.StorageChange, "EquippedSlots=0");
+                ClientHost.Hotkey("Bolt");
+                Assert.True(Game.Said("<AC+> Error- could not find wielded casting tool."));
+                Assert.True(Game.Said("<AC+> Unable to identify creature vulnerability, or weapon imbue."));
+                Assert.Empty(Casts());
+            }
+        }
+
+        [Fact]
+        public void EverySpellIdStandsInItsOwnRowOnly()
+        {
+            using (new Game().LoggedIn())
+            {
+                foreach (SpellName spell in System.Enum.GetValues(typeof(SpellName)))
+                    foreach (int id in Spells.GetSpells(spell))
+                        Assert.Equal(spell, Spells.Get(id));
             }
         }
     }
