@@ -38,8 +38,8 @@ namespace ACPlus
     }
 
     /// <summary>
-    /// 3D vertical arrow marking a corpse. It is shown while the corpse is highlighted, with its
-    /// colour taken from the manager at construction.
+    /// 3D vertical arrow marking a corpse. It is shown while the corpse is highlighted, in the
+    /// manager's arrow colour.
     /// </summary>
     internal class CorpseArrow
     {
@@ -49,7 +49,7 @@ namespace ACPlus
 
         internal CorpseArrow(CorpseArrowManager manager, Corpse corpse)
         {
-            _manager = manager;
+            Manager = manager;
 
             _arrow = Decal.Adapter.CoreManager.Current.D3DService.MarkObjectWithShape(corpse.Guid, D3DShape.VerticalArrow, _manager.ArrowColor);
             _arrow.PSpin = 0.75f;
@@ -88,6 +88,7 @@ namespace ACPlus
             _arrow.Visible = false;
             _arrow = null;
             _corpse.CorpseHighlightedChanged -= new EventHandler(corpse_CorpseHighlightedChanged);
+            Manager = null;
         }
 
         void manager_ArrowColorChanged(object sender, EventArgs e)

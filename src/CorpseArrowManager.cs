@@ -49,17 +49,27 @@ namespace ACPlus
             // 0xff exceeds Int32.MaxValue and wraps negative under default unchecked arithmetic,
             // keeping the same bits. Components above 255 spill into the next channel.
             _arrowColor = ((_optArrowAlpha * 0x1000000) + (_optArrowRed * 0x10000) + (_optArrowGreen * 0x100) + (_optArrowBlue));
+            _optArrowAlpha.Changed += new EventHandler(optArrowColor_Changed);
+            _optArrowRed.Changed += new EventHandler(optArrowColor_Changed);
+            _optArrowGreen.Changed += new EventHandler(optArrowColor_Changed);
+            _optArrowBlue.Changed += new EventHandler(optArrowColor_Changed);
 
             _optShowArrow.Changed += new EventHandler(optShowArrow_Changed);
 
             _corpseTracker = Core["Corpse Tracker"] as CorpseTracker;
-            _corpseTracker.CorpseCreated += new EventHandler<CorpseEventArgs>(_corpseTracker_CorpseCreated);
+            // Turning arrows on or off subscribes or unsubscribes CorpseCreated from then on.
+            if (_optShowArrow)
+                _corpseTracker.CorpseCreated += new EventHandler<CorpseEventArgs>(_corpseTracker_CorpseCreated);
             _corpseTracker.CorpseHighlightedChanged += new EventHandler<CorpseEventArgs>(_corpseTracker_CorpseHighlightedChanged);
         }
 
         internal override void Shutdown()
         {
             _optShowArrow.Changed -= new EventHandler(optShowArrow_Changed);
+            _optArrowAlpha.Changed -= new EventHandler(optArrowColor_Changed);
+            _optArrowRed.Changed -= new EventHandler(optArrowColor_Changed);
+            _optArrowGreen.Changed -= new EventHandler(optArrowColor_Changed);
+            _optArrowBlue.Changed -= new EventHandler(optArrowColor_Changed);
             _corpseTracker.CorpseCreated -= new EventHandler<CorpseEventArgs>(_corpseTracker_CorpseCreated);
             _corpseTracker.CorpseHighlightedChanged -= new EventHandler<CorpseEventArgs>(_corpseTracker_CorpseHighlightedChanged);
         }

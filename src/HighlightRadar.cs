@@ -140,6 +140,8 @@ namespace ACPlus
         {
             foreach (WorldObject wo in _wf.GetByName((e.Option as Option<bool>).Index))
             {
+                // Objects of that name that were never tracked are passed over.
+                if (!_creatures.ContainsKey(wo.Id)) continue;
                 // The blip is taken off the radar before its entry is dropped.
                 _creatures[wo.Id].OnRadar = false;
                 _creatures.Remove(wo.Id);

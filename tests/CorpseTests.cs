@@ -51,6 +51,9 @@ namespace ACPlus.Tests
                 GUI.CheckBox arrows = Game.Find<GUI.CheckBox>(game.Page("Corpse Tracking"), "chkArrows");
                 Game.Click(arrows);
                 Assert.Equal(2, ClientHost.Markers.Count);
+                // They take a new arrow colour at once.
+                ((Option<int>)game.Plugin.CharacterOptions.AddGroup("corpsetracker").AddGroup("corpsearrow")["red"]).Value = 0;
+                Assert.All(ClientHost.Markers, marker => Assert.Equal(unchecked((int)0xFF00C000), marker.Color));
                 Game.Click(arrows);
                 Assert.Empty(ClientHost.Markers);
 

@@ -11,7 +11,7 @@ namespace ACPlus.Tests
     /// </summary>
     public class RadarTests
     {
-        const int Drudge = 0x70000001, OtherDrudge = 0x70000002, Mite = 0x70000003, Kill = 0x60000001;
+        const int Drudge = 0x70000001, OtherDrudge = 0x70000002, Mite = 0x70000003, LateDrudge = 0x70000004, Kill = 0x60000001;
 
         static string[] Blips(string type)
         {
@@ -53,6 +53,14 @@ namespace ACPlus.Tests
 
                 Assert.Equal(new[] { "Drudge", "Drudge" }, Blips("Highlighted"));
                 Assert.Equal("2", Game.Find<GUI.Label>(game.Plugin.GuiManager, "HighlightCount").Text);
+
+                // A Drudge that came while its name was unticked goes with the name's removal.
+                GUI.Container row = Game.Find<GUI.Container>(page, "conDrudge");
+                Game.Click(Game.Find<GUI.CheckBox>(row, "chkEnable"));
+                Game.Spawn(LateDrudge, "Drudge", ObjectClass.Monster, 0.04, 0);
+                Game.Click(Game.Find<GUI.Picture>(row, "imgRemove"));
+                Assert.Null(Game.Find<GUI.Container>(page, "conDrudge"));
+                Assert.Equal("0", Game.Find<GUI.Label>(game.Plugin.GuiManager, "HighlightCount").Text);
             }
         }
 
