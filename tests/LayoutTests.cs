@@ -20,6 +20,34 @@ namespace ACPlus.Tests
                 int width = split.Position.Width, half = (int)Math.Round((width - 11) * 0.5);
                 Assert.Equal(new[] { 0, half, half, half + 11, half + 11, width },
                     Enumerable.Range(0, 3).SelectMany(i => new[] { split[i].Position.Left, split[i].Position.Right }));
+
+                // New splits are read the same way.
+                split.SetSplit(1, -20, 3);
+                Game.Wait(30);
+                int quarter = (int)Math.Round((width - 20) * 0.25);
+                Assert.Equal(new[] { 0, quarter, quarter + 20, width },
+                    new[] { split[0].Position.Left, split[1].Position.Left, split[2].Position.Left, split[2].Position.Right });
+            }
+        }
+
+        [Fact]
+        public void ElementsKnowTheirPlaceOnTheWindowContainersTheirOverflowAndSlidersRedrawWhenClicked()
+        {
+            using (Game game = new Game().LoggedIn())
+            {
+                OptionsPane page = game.Page("Debuff hud");
+                CheckBox enable = Game.Find<CheckBox>(page, "chkEnable");
+                Assert.Equal(Game.OnWindow(enable), enable.ScreenPosition);
+                Assert.True(page.FullyVisible);
+
+                page.Add(new Label("lblBelow", 4, page.Position.Height, 40, page.Position.Height + 16, "Arial", 16, System.Drawing.Color.White, ""));
+                SolidSlider slider = page.Add(new SolidSlider("sldLoose", 4, 30, 104, 46));
+                Game.Wait(30);
+                Assert.False(page.FullyVisible);
+                System.Drawing.Point p = Game.Middle(slider);
+                Game.Mouse(Game.WM_MOUSEMOVE, p.X, p.Y);
+                Game.Mouse(Game.WM_LBUTTONDOWN, p.X, p.Y);
+                Assert.True(slider.Invalid);
             }
         }
 

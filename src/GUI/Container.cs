@@ -198,8 +198,8 @@ namespace ACPlus.GUI {
                 (bottom - top < Position.Height ? top + Position.Height : bottom - top));
 
             // Sets full visibility if no clipping occurs
-            if ((_clientArea.Top - _clientArea.Bottom <= Position.Height) != _fullyVisible) {
-                _fullyVisible = _clientArea.Top - _clientArea.Bottom <= Position.Height;
+            if ((_clientArea.Bottom - _clientArea.Top <= Position.Height) != _fullyVisible) {
+                _fullyVisible = _clientArea.Bottom - _clientArea.Top <= Position.Height;
             }
         }
         /// <summary>

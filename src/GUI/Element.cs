@@ -92,8 +92,8 @@ namespace ACPlus.GUI {
         /// the element has no parent.
         /// </summary>
         public Rectangle ScreenPosition {
-            // Offsets by the immediate container's Left and Top, minus its scroll Origin. A child
-            // at (10,20) in a container with Left 100, Top 50 and Origin (0,5) starts at (110,65).
+            // Offsets by the container's own screen position, minus its scroll Origin. A child at
+            // (10,20) in a container on screen at (100,50) with Origin (0,5) starts at (110,65).
             get {
                 // Recalculating first means this throws when the edges are relative and no
                 // container is set.
@@ -102,11 +102,12 @@ namespace ACPlus.GUI {
                     return _position;
                 }
 
+                Rectangle container = _container.ScreenPosition;
                 return Rectangle.FromLTRB(
-                    _position.Left + _container.Left - _container.Origin.X,
-                    _position.Top + _container.Top - _container.Origin.Y,
-                    _position.Right + _container.Left - _container.Origin.X,
-                    _position.Bottom + _container.Top - _container.Origin.Y
+                    _position.Left + container.Left - _container.Origin.X,
+                    _position.Top + container.Top - _container.Origin.Y,
+                    _position.Right + container.Left - _container.Origin.X,
+                    _position.Bottom + container.Top - _container.Origin.Y
                 );
             }
         }

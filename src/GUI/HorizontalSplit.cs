@@ -139,7 +139,18 @@ namespace ACPlus.GUI
             {
                 throw new ArgumentException("Can't modify number of splits.", "splits");
             }
-            _percentages = splits;
+            // Normalized as the constructor does: weights over the positive total, negative values as
+            // fixed pixel widths.
+            double totalSplit = 0.0;
+            foreach (double split in splits)
+                if (split > 0) totalSplit += split;
+            _percentages = new double[splits.Length];
+            _fixedTotal = 0;
+            for (int i = 0; i < splits.Length; i++)
+            {
+                _percentages[i] = splits[i] > 0 ? splits[i] / totalSplit : -Math.Round(splits[i], 0);
+                if (splits[i] < 0) _fixedTotal += (int)_percentages[i];
+            }
             // Sets Invalid so the layout can be recalculated with the new values.
             Invalid = true;
         }

@@ -142,6 +142,7 @@ namespace ACPlus.GUI
                 // end. With a border and width 102, x = 100 gives 99 × 100 / 99 = 100. This writes
                 // the field directly, without the Value range check.
                 value = start + (x - (border ? 1 : 0))* (end - start) / (Position.Width - (border ? 3 : 1));
+                Invalid = true;
                 // When bound, the new value goes through the option. Otherwise Changed is raised.
                 if (option != null)
                     option.Value = Value;
