@@ -116,6 +116,7 @@ namespace ACPlus
             System.Drawing.Bitmap blackTimerBack = new System.Drawing.Bitmap(30, 11);
             System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(blackTimerBack);
             g.Clear(Color.FromArgb(80, 0, 0, 0));
+            g.Dispose();
             hud.Clear(new System.Drawing.Rectangle(0, 0, 692, 92));
             hud.BeginRender();
             // An exception stops the remaining icons for this tick, but EndRender below still
@@ -176,6 +177,7 @@ namespace ACPlus
             }
 
             hud.EndRender();
+            blackTimerBack.Dispose();
 
             // With nothing drawn the hud stays alive but fully transparent.
             hud.Alpha = war + life > 0 ? 255 : 0;

@@ -29,7 +29,7 @@ namespace ACPlus
 
         /// <summary>
         /// For events with no position X and Y are -1, and with no window message attached, setting
-        /// Eat does nothing.
+        /// Eat does nothing and Eat reads false.
         /// </summary>
         internal HudMouseEventArgs(HudMouseEventType type)
         {
@@ -55,7 +55,7 @@ namespace ACPlus
 
         public bool Eat
         {
-            get { return e.Eat; }
+            get { return e != null && e.Eat; }
             set
             {
                 if (e != null)

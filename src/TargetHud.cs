@@ -161,12 +161,13 @@ namespace ACPlus
 
         private void OnReleaseObject(object sender, ReleaseObjectEventArgs e)
         {
-            // Clears the reference and health text when the selected creature leaves the world;
-            // the HUD's visibility is not changed here.
+            // Clears the reference and health text and closes the weakness menu when the selected
+            // creature leaves the world; the HUD's visibility is not changed here.
             if (creature != null && (e.Released.Id == creature.Guid || e.Released.Id == creature.Guid))
             {
                 creature = null;
                 creatureHealth.Text = "";
+                vulnMenu.Visible = false;
             }
         }
 
@@ -287,7 +288,9 @@ namespace ACPlus
             if (e.Type != HudMouseEventType.LeftButtonDown) return;
 
             Picture picture = sender as Picture;
-            creature.BestDamage = (string)picture.Tag;
+            // With no creature left, as after it left the world, the choice is dropped.
+            if (creature != null)
+                creature.BestDamage = (string)picture.Tag;
 
             e.Eat = true;
 

@@ -114,6 +114,16 @@ namespace ACPlus.Tests
                     Assert.False(menu.Visible);
                     Assert.Equal(0x5B39, icon.Image);
                     Assert.Equal("Fire", game.Component<CreatureDB>("Creature Database").GetVuln("Drudge"));
+
+                    // The menu closes when its creature leaves the world; a choice then changes nothing.
+                    Game.Click(icon);
+                    ClientHost.RemoveObject(Drudge);
+                    Assert.False(menu.Visible);
+                    Game.Click(icon);
+                    Game.Wait(30);
+                    Game.Click(Game.Find<Picture>(menu, "imgCold"));
+                    Assert.False(menu.Visible);
+                    Assert.Equal("Fire", game.Component<CreatureDB>("Creature Database").GetVuln("Drudge"));
                 }
             }
             finally

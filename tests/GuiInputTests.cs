@@ -43,6 +43,8 @@ namespace ACPlus.Tests
                 game.Plugin.OptionsWindow.Visible = true;
                 Game.Wait(30);
                 GUI.Picture close = Game.Find<GUI.Picture>(game.Plugin.OptionsWindow, "imgClose");
+                // Enter and Leave come with no window message, and nothing has eaten them.
+                close.HudMouseEvent += (sender, e) => { if (e.Type == HudMouseEventType.Enter || e.Type == HudMouseEventType.Leave) Assert.False(e.Eat); };
                 System.Drawing.Point p = Game.Middle(close);
                 Game.Mouse(Game.WM_MOUSEMOVE, p.X, p.Y);
                 Game.Mouse(Game.WM_LBUTTONDOWN, p.X, p.Y);

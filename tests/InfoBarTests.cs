@@ -44,6 +44,10 @@ namespace ACPlus.Tests
                 Game.Mouse(Game.WM_RBUTTONDOWN, p.X, p.Y);
                 Assert.True(game.Plugin.OptionsWindow.Visible);
                 Assert.True(game.Plugin.OptionsWindow["Corpse Tracking"].Visible);
+
+                // A disposed item is no longer called at logoff.
+                Items(game).OfType<BuffsIcon>().Single().Dispose();
+                ClientHost.Logoff();
             }
         }
 
@@ -55,8 +59,14 @@ namespace ACPlus.Tests
                 Game.Click(Game.Find<Picture>(game.Plugin.GuiManager, "imgPuzzleIcon"));
                 Window window = Game.Find<Window>(game.Plugin.GuiManager, "hudPuzzle");
                 Assert.True(window.Visible);
-                Game.Click(Game.Find<Button>(window, "btnScramble"));
                 Picture[] tiles = Enumerable.Range(0, 18).Select(i => Game.Find<Picture>(window, "imgTileImage" + i)).ToArray();
+                // Before any scramble the board is solved, with slot 5 as the gap.
+                Game.Click(tiles[4]);
+                Assert.Equal(new[] { 4557, 0x6654 }, new[] { tiles[4].Image, tiles[5].Image });
+                Game.Click(tiles[5]);
+                Assert.Equal(0x6655, tiles[5].Image);
+
+                Game.Click(Game.Find<Button>(window, "btnScramble"));
                 int gap = System.Array.FindIndex(tiles, t => t.Image == 4557);
                 Assert.Equal(17, tiles.Select(t => t.Image).Where(i => i != 4557).Distinct().Count());
 

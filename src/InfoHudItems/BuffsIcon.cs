@@ -44,8 +44,8 @@ namespace ACPlus.InfoHudItems
         }
 
         /// <summary>
-        /// Only the tick handler is detached here. The timer reference is nulled, so no tick can
-        /// reach SetText after disposal.
+        /// The tick, login and logoff handlers are detached here. The timer reference is nulled, so
+        /// no tick can reach SetText after disposal.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -54,6 +54,8 @@ namespace ACPlus.InfoHudItems
                 _timer.Tick -= new EventHandler(timer_Tick);
                 _timer.Dispose();
                 _timer = null;
+                CoreManager.Current.CharacterFilter.LoginComplete -= new EventHandler(CharacterFilter_LoginComplete);
+                CoreManager.Current.CharacterFilter.Logoff -= new EventHandler<LogoffEventArgs>(CharacterFilter_Logoff);
             }
         }
 

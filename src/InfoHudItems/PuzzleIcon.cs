@@ -32,6 +32,8 @@ namespace ACPlus.InfoHudItems
                 tiles[i] = puzzleWindow.Add(new GUI.Picture("imgTileImage" + i, (i % 6) * 32, (i / 6) * 32, (i % 6) * 32 + 32, (i / 6) * 32 + 32, tileImages[i]));
                 tiles[i].HudMouseEvent += new EventHandler<HudMouseEventArgs>(PuzzleIcon_HudMouseEvent);
                 tiles[i].Tag = i;
+                // The board starts solved, with slot 5 as the gap.
+                current[i] = i;
                 // Lists the orthogonally adjacent slots. For example, slot 7 gets 1, 13, 6 and 8.
                 neighbours.Add(new List<int>());
 
