@@ -139,8 +139,8 @@ namespace ACPlus.GUI
             {
                 throw new ArgumentException("Can't modify number of splits.", "splits");
             }
-            // Normalized as the constructor does: weights over the positive total, negative values as
-            // fixed pixel widths.
+            // Normalized as the constructor does: weights over the positive total, negative values
+            // as fixed pixel widths.
             double totalSplit = 0.0;
             foreach (double split in splits)
                 if (split > 0) totalSplit += split;
