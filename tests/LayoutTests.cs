@@ -27,6 +27,11 @@ namespace ACPlus.Tests
                 int quarter = (int)Math.Round((width - 20) * 0.25);
                 Assert.Equal(new[] { 0, quarter, quarter + 20, width },
                     new[] { split[0].Position.Left, split[1].Position.Left, split[2].Position.Left, split[2].Position.Right });
+
+                // A lone weight among fixed widths takes all the width they leave.
+                split.SetSplit(-20, 1, -11);
+                Game.Wait(30);
+                Assert.Equal(new[] { 20, width - 11 }, new[] { split[1].Position.Left, split[1].Position.Right });
             }
         }
 
@@ -71,13 +76,24 @@ namespace ACPlus.Tests
                     Game.Click(Game.Find<Button>(page, "btnAdd"));
                 }
                 Game.Wait(30);
+                // Rows of another height keep theirs when the rows above them go.
+                ListBox list = Game.Find<ListBox>(page, "lstWeapons");
+                Label tall = list.Add(new Label("lblTall", 0, 0, 0, 40, "Arial", 16, System.Drawing.Color.White, ""));
+                Label last = list.Add(new Label("lblLast", 0, 0, 0, 16, "Arial", 16, System.Drawing.Color.White, ""));
+                Game.Wait(30);
                 HorizontalSplit drudge = Game.Find<HorizontalSplit>(page, "spl_Drudge"), mite = Game.Find<HorizontalSplit>(page, "spl_Mite");
                 int top = drudge.Position.Top;
-                Assert.Equal(top + 16, mite.Position.Top);
+                Assert.Equal(new[] { top + 16, top + 32, top + 72 }, new[] { mite.Position.Top, tall.Position.Top, last.Position.Top });
                 Game.Click(Game.Find<Picture>(drudge[0], "picRemove"));
                 Game.Wait(30);
                 Assert.Null(Game.Find<HorizontalSplit>(page, "spl_Drudge"));
-                Assert.Equal(top, mite.Position.Top);
+                Assert.Equal(new[] { top, top + 16, 40 }, new[] { mite.Position.Top, tall.Position.Top, tall.Position.Height });
+
+                // Two rows that go before the next layout both close up.
+                list.Remove(mite);
+                list.Remove(tall);
+                Game.Wait(30);
+                Assert.Equal(new[] { top, 16 }, new[] { last.Position.Top, last.Position.Height });
             }
         }
     }

@@ -194,8 +194,8 @@ namespace ACPlus.GUI {
             // Children spanning 0..50 in a container 100 wide give a width of 100, while children
             // spanning 0..150 give 150.
             _clientArea = new Rectangle(left, top, (right - left < Position.Width
-                ? left + Position.Width : right - left),
-                (bottom - top < Position.Height ? top + Position.Height : bottom - top));
+                ? Position.Width - left : right - left),
+                (bottom - top < Position.Height ? Position.Height - top : bottom - top));
 
             // Sets full visibility if no clipping occurs
             if ((_clientArea.Bottom - _clientArea.Top <= Position.Height) != _fullyVisible) {
@@ -482,11 +482,12 @@ namespace ACPlus.GUI {
                     // Paint handlers draw into a bitmap the size of the Hud, which is copied onto
                     // the Hud before the children are drawn. Children therefore appear over the
                     // custom painting.
-                    Bitmap bmp = new Bitmap(hud.Region.Width, hud.Region.Height);
-                    Graphics graph = Graphics.FromImage(bmp);
-                    Paint(this, new HudPaintEventArgs(graph, new Rectangle(0, 0,
-                        hud.Region.Width, hud.Region.Height)));
-                    hud.DrawImage(bmp, new Rectangle(0, 0, hud.Region.Width, hud.Region.Height));
+                    using (Bitmap bmp = new Bitmap(hud.Region.Width, hud.Region.Height))
+                    using (Graphics graph = Graphics.FromImage(bmp)) {
+                        Paint(this, new HudPaintEventArgs(graph, new Rectangle(0, 0,
+                            hud.Region.Width, hud.Region.Height)));
+                        hud.DrawImage(bmp, new Rectangle(0, 0, hud.Region.Width, hud.Region.Height));
+                    }
                 }
 
                 // Draw Controls

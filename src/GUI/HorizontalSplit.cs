@@ -48,14 +48,14 @@ namespace ACPlus.GUI
             for (int i = 0; i < percentages.Length; i++)
             {
                 // Positive values are weights normalized over the positive total. Negative values
-                // are fixed pixel widths. For example, (0.5, 1.5, -40) gives 0.25, 0.75 and a
-                // fixed 40 px.
+                // are fixed pixel widths and stay negative. For example, (0.5, 1.5, -40) gives 0.25,
+                // 0.75 and a fixed 40 px.
                 if (percentages[i] > 0)
                     _percentages[i] = percentages[i] / totalSplit;
                 else
                 {
-                    _percentages[i] = -Math.Round(percentages[i], 0);
-                    _fixedTotal += (int)_percentages[i];
+                    _percentages[i] = Math.Round(percentages[i], 0);
+                    _fixedTotal -= (int)_percentages[i];
                 }
                 _contents[i] = new Container(name + "_" + i.ToString(), 0, 0, 0, 0);
                 // base.Add is called directly because this class's Add override always throws. The
@@ -101,12 +101,12 @@ namespace ACPlus.GUI
             for (int split = 0; split < _contents.Length; split++)
             {
                 _contents[split].Left = splitLeft;
-                // Values below 1 are read as fractions and values of 1 or more as pixel widths.
-                // Normalized weights stay at or below 1.
-                if (_percentages[split] < 1)
+                // Positive values are fractions, so a lone weight of 1 takes all the width left;
+                // negative values are pixel widths.
+                if (_percentages[split] > 0)
                     splitLeft += (int)Math.Round((fractional * _percentages[split]), 0);
                 else
-                    splitLeft += (int)_percentages[split];
+                    splitLeft -= (int)_percentages[split];
                 // The last split gets Right = 0, so it reaches the edge and absorbs any rounding.
                 _contents[split].Right = split == _contents.Length - 1 ? 0 : splitLeft;
             }
@@ -148,8 +148,8 @@ namespace ACPlus.GUI
             _fixedTotal = 0;
             for (int i = 0; i < splits.Length; i++)
             {
-                _percentages[i] = splits[i] > 0 ? splits[i] / totalSplit : -Math.Round(splits[i], 0);
-                if (splits[i] < 0) _fixedTotal += (int)_percentages[i];
+                _percentages[i] = splits[i] > 0 ? splits[i] / totalSplit : Math.Round(splits[i], 0);
+                if (splits[i] < 0) _fixedTotal -= (int)_percentages[i];
             }
             // Sets Invalid so the layout can be recalculated with the new values.
             Invalid = true;

@@ -56,16 +56,17 @@ namespace ACPlus.GUI
                 throw new ArgumentException("That element is not in this ListBox.");
 
             int height = toRemove.Bottom - toRemove.Top;
-            int top = toRemove.Position.Top;
+            int top = toRemove.Top;
 
             _content.Remove(toRemove);
 
-            // Items below the removed one move up by its height plus spacing. Removing a 16-high
-            // item at y 0 with spacing 2 moves the item at 18 to 0.
+            // Items below the removed one move up by its height plus spacing and keep their own
+            // heights. Removing a 16-high item at y 0 with spacing 2 moves the item at 18 to 0.
+            // The edges are read rather than Position, which lags until the next layout.
             foreach (Element e in _content.Controls)
             {
-                if (e.Position.Top > top)
-                    e.Position = new Rectangle(0, e.Position.Top - (height + _spacing), 0, height);
+                if (e.Top > top)
+                    e.Position = new Rectangle(0, e.Top - (height + _spacing), 0, e.Bottom - e.Top);
             }
 
             _lastY -= height + _spacing;

@@ -121,6 +121,8 @@ namespace ACPlus.GUI
             g.DrawString(text, new Font("Arial", Position.Height - 4, FontStyle.Regular, GraphicsUnit.Pixel), new SolidBrush((fillColor.R * 2 + fillColor.G * 4 + fillColor.B) >= 896 ? Color.Black : Color.White), new RectangleF(0, 0, Position.Width, Position.Height), sf);
 
             hud.DrawImage(bmp, toDrawIn);
+            g.Dispose();
+            bmp.Dispose();
         }
 
         public string Text

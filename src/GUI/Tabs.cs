@@ -25,8 +25,9 @@ namespace ACPlus.GUI
             // Each header's entry in the split is its name's text width, measured in the same font
             // its label uses.
             double[] sizes = new double[tabNames.Length];
-            for (int i = 0; i < tabNames.Length; i++)
-                sizes[i] = TextRenderer.MeasureText(tabNames[i], new System.Drawing.Font("Times new Roman", 14)).Width;
+            using (System.Drawing.Font font = new System.Drawing.Font("Times new Roman", 14))
+                for (int i = 0; i < tabNames.Length; i++)
+                    sizes[i] = TextRenderer.MeasureText(tabNames[i], font).Width;
             HorizontalSplit tabHeaders = Add<HorizontalSplit>(new HorizontalSplit("spl", 0, 0, 0, 25, sizes));
             Add<Picture>(new Picture("picBackground", 0, 25, 0, 0, 8890, true));
 
