@@ -171,7 +171,7 @@ namespace ACPlus
 
         /// <summary>
         /// The profile must have a row, or the dictionary lookup throws. Removes the handlers added
-        /// in AddProfile.
+        /// in AddProfile, and the row's checkbox from the radio group.
         /// </summary>
         private void RemoveProfile(BuffProfile profile)
         {
@@ -181,6 +181,7 @@ namespace ACPlus
             profile.NameChanged -= new EventHandler(profile_NameChanged);
 
             (con.GetControlByName("chkSelected") as CheckBox).Changed -= new EventHandler(sel_Changed);
+            _group.Remove(con.GetControlByName("chkSelected") as CheckBox);
             (con.GetControlByName("lblName") as Label).HudMouseEvent -= new EventHandler<HudMouseEventArgs>(foo_HudMouseEvent);
         }
 

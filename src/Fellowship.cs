@@ -28,8 +28,8 @@ namespace ACPlus
             Core.AddMessageHandler(new MessageHandler(HandleFellowshipMessage), 0x2BE);
             Core.AddCommandHandler("leader", "Displays the current fellow leader.", delegate(string ignored)
             {
-                // _leader stays null until a fellowship message names the leader. Until then this
-                // prints the prefix with no name.
+                // _leader is null until a fellowship message names the leader, and again once the
+                // fellowship is left. Then this prints the prefix with no name.
                 Core.Hooks.AddChatText("<AC+> Fellowship leader: " + _leader, 0);
             });
         }
@@ -86,16 +86,18 @@ namespace ACPlus
                 case FellowshipEventType.Disband:
                     {
                         fellows.Clear();
+                        _leader = null;
                         return;
                     }
                 case FellowshipEventType.Quit:
                 case FellowshipEventType.Dismiss:
                     {
-                        // If the player is the one who quit or was dismissed, the whole list is
-                        // dropped.
+                        // If the player is the one who quit or was dismissed, the whole list and
+                        // the leader are dropped.
                         if (cf.Id == e.Id)
                         {
                             fellows.Clear();
+                            _leader = null;
                             return;
                         }
                         if (fellows.ContainsKey(e.Id))

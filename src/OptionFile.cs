@@ -34,8 +34,10 @@ namespace ACPlus
                 }
                 catch (Exception)
                 {
-                    // Any load failure renames the file to ".old" and starts empty. If the rename
-                    // fails, the old file stays and is overwritten on Save.
+                    // Any load failure renames the file to ".old" and starts empty, dropping the
+                    // options read before the failure. If the rename fails, the old file stays and
+                    // is overwritten on Save.
+                    _options.Clear();
                     try
                     {
                         File.Move(filename, filename + ".old");

@@ -14,7 +14,7 @@ namespace ACPlus
     public class OptionGroup : Option
     {
         private XmlElement _base;
-        private Dictionary<string, Option> _options = new Dictionary<string,Option>();
+        protected Dictionary<string, Option> _options = new Dictionary<string,Option>();
 
         /// <summary>
         /// Used by OptionFile, which sets Base and then calls GenerateOptionsFromXml itself.
@@ -279,7 +279,7 @@ namespace ACPlus
                 }
 
                 // Only sibling groups are checked for the new index.
-                if (_base.ParentNode.SelectSingleNode("group[@index='" + value + "']") != null)
+                if (_base.ParentNode.SelectSingleNode("group[@index=" + (value.Contains("'") ? ("concat('" + value.Replace("'", "', \"'\", '") + "')") : ("'" + value + "'")) + "]") != null)
                 {
                     throw new DuplicateNameException();
                 }

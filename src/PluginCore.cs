@@ -65,8 +65,8 @@ namespace ACPlus
         {
             // Server messages and client dispatches both go through HandleMessage. Message
             // handlers therefore see traffic in both directions, even before login.
-            Core.MessageProcessed += ((sender, e) => HandleMessage(e.Message));
-            ClientDispatch += ((sender, e) => HandleMessage(e.Message));
+            Core.MessageProcessed += OnMessage;
+            ClientDispatch += OnMessage;
             GuiManager = new GUI.Manager(this);
             // Must run before the reflection loop below, because components created there may read
             // Current.
@@ -93,7 +93,19 @@ namespace ACPlus
                 }
             }
             CharacterFilter.LoginComplete += OnLoginComplete;
-            base.GraphicsReset += delegate(object e, EventArgs g) { EventHandler handler = GraphicsReset; if (handler != null) handler(this, EventArgs.Empty); };
+            base.GraphicsReset += OnGraphicsReset;
+        }
+
+        private void OnMessage(object sender, NetworkMessageEventArgs e)
+        {
+            HandleMessage(e.Message);
+        }
+
+        private void OnGraphicsReset(object sender, EventArgs e)
+        {
+            EventHandler handler = GraphicsReset;
+            if (handler != null)
+                handler(this, EventArgs.Empty);
         }
 
         private void OnLoginComplete(object sender, EventArgs e)
@@ -158,6 +170,8 @@ namespace ACPlus
             }
             Core.CommandLineText -= Core_CommandLineText;
             Core.ChatBoxMessage -= Core_ChatBoxMessage;
+            if (Core.HotkeySystem != null)
+                Core.HotkeySystem.Hotkey -= HotkeySystem_Hotkey;
             // Only the character options are written on logoff.
             CharacterOptions.Save();
             Comms.Disconnect();
@@ -170,10 +184,10 @@ namespace ACPlus
             _effectHandlers.Clear();
             _eventHandlers.Clear();
             _messageHandlers.Clear();
-            Core.MessageProcessed -= ((sender, e) => HandleMessage(e.Message));
-            ClientDispatch -= ((sender, e) => HandleMessage(e.Message));
+            Core.MessageProcessed -= OnMessage;
+            ClientDispatch -= OnMessage;
 
-            base.GraphicsReset -= delegate(object e, EventArgs g) { EventHandler handler = GraphicsReset; if (handler != null) handler(this, EventArgs.Empty); };
+            base.GraphicsReset -= OnGraphicsReset;
 
             _components.Clear();
             if (Current == this)
@@ -215,8 +229,8 @@ namespace ACPlus
         #region Chat Messages
         private void Core_ChatBoxMessage(object sender, ChatTextInterceptEventArgs e)
         {
-            // Every matching handler runs, and each one overwrites e.Eat. The handler that runs
-            // last decides whether the message is eaten.
+            // Every matching handler runs, and the message is eaten if any of them, or anything
+            // before them, ate it.
             foreach (string key in _chatMessageHandlers.Keys)
             {
                 // The split is at the first ';'. The color part never contains one, so the regexp
@@ -228,7 +242,7 @@ namespace ACPlus
                     // A color of -1 matches messages of any color.
                     if (color == -1 || e.Color == color)
                     {
-                        e.Eat = _chatMessageHandlers[key]();
+                        e.Eat |= _chatMessageHandlers[key]();
                     }
                 }
             }

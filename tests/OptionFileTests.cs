@@ -48,6 +48,14 @@ namespace ACPlus.Tests
             Assert.True(File.Exists(path + ".old"));
             character.Save();
             Assert.Contains("scope=\"character\"", File.ReadAllText(path));
+
+            // A file that fails partway keeps none of what was read before the failure.
+            File.WriteAllText(path, "<options scope=\"global\"><option name=\"x\" type=\"System.Int32\">1</option>"
+                + "<option name=\"y\" type=\"No.Such.Type\">2</option></options>");
+            OptionFile partway = new OptionFile("global", path);
+            partway.Add("x", 5);
+            partway.Save();
+            Assert.Equal(5, ((Option<int>)new OptionFile("global", path)["x"]).Value);
         }
     }
 }
