@@ -46,6 +46,7 @@ namespace ACPlus
                 ticker.Stop();
                 RemoveHud();
             }
+            Core.GraphicsReset -= Core_GraphicsReset;
             CoreManager.Current.RegionChange3D -= OnRegionChange3D;
         }
 

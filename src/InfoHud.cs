@@ -75,9 +75,12 @@ namespace ACPlus
         /// </summary>
         static void OnPaint(object sender, HudPaintEventArgs e)
         {
-            e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(0x60, 0x00, 0x00, 0x00)), new Rectangle(0, 2, e.Region.Width, 15));
-            e.Graphics.DrawLine(new Pen(Color.FromArgb(0x40, 0, 0, 0)), 0, 1, e.Region.Width, 1);
-            e.Graphics.DrawLine(new Pen(Color.FromArgb(0x20, 0, 0, 0)), 0, 0, e.Region.Width, 0);
+            using (SolidBrush fill = new SolidBrush(Color.FromArgb(0x60, 0x00, 0x00, 0x00)))
+                e.Graphics.FillRectangle(fill, new Rectangle(0, 2, e.Region.Width, 15));
+            using (Pen line = new Pen(Color.FromArgb(0x40, 0, 0, 0)))
+                e.Graphics.DrawLine(line, 0, 1, e.Region.Width, 1);
+            using (Pen line = new Pen(Color.FromArgb(0x20, 0, 0, 0)))
+                e.Graphics.DrawLine(line, 0, 0, e.Region.Width, 0);
         }
     }
 }

@@ -119,13 +119,14 @@ namespace ACPlus
                     Count = wf[cf.Shortcut(i)].Values(LongValueKey.StackCount).ToString();                    
                     // Four black copies, each shifted one pixel up, down, left or right, outline
                     // the white text. Slot i starts at x = 2 + 32·i, so slot 3 is at x = 98.
-                    e.Graphics.DrawString(Count, NameFont, new SolidBrush(Color.Black), new PointF(2 + i * 32, 19));
-                    e.Graphics.DrawString(Count, NameFont, new SolidBrush(Color.Black), new PointF(2 + i * 32, 17));
-                    e.Graphics.DrawString(Count, NameFont, new SolidBrush(Color.Black), new PointF(3 + i * 32, 18));
-                    e.Graphics.DrawString(Count, NameFont, new SolidBrush(Color.Black), new PointF(1 + i * 32, 18));
-                    e.Graphics.DrawString(Count, NameFont, new SolidBrush(Color.White), new PointF(2 + i * 32, 18));
+                    e.Graphics.DrawString(Count, NameFont, Brushes.Black, new PointF(2 + i * 32, 19));
+                    e.Graphics.DrawString(Count, NameFont, Brushes.Black, new PointF(2 + i * 32, 17));
+                    e.Graphics.DrawString(Count, NameFont, Brushes.Black, new PointF(3 + i * 32, 18));
+                    e.Graphics.DrawString(Count, NameFont, Brushes.Black, new PointF(1 + i * 32, 18));
+                    e.Graphics.DrawString(Count, NameFont, Brushes.White, new PointF(2 + i * 32, 18));
                 }
             }
+            NameFont.Dispose();
         }
 
     }

@@ -133,7 +133,7 @@ namespace ACPlus
 
         private void OnHudPaint(object sender, HudPaintEventArgs e)
         {
-            e.Graphics.FillRectangle(new SolidBrush(Color.Black), 5, 3, 23, 27);
+            e.Graphics.FillRectangle(Brushes.Black, 5, 3, 23, 27);
         }
 
         private void vulnTypeImage_HudMouseEvent(object sender, HudMouseEventArgs e)
@@ -161,10 +161,15 @@ namespace ACPlus
 
         private void OnReleaseObject(object sender, ReleaseObjectEventArgs e)
         {
-            // Clears the reference and health text and closes the weakness menu when the selected
-            // creature leaves the world; the HUD's visibility is not changed here.
+            // Unhooks the selected creature, takes its target's blip away, clears the health text
+            // and closes the weakness menu when it leaves the world; the HUD's visibility is not
+            // changed here.
             if (creature != null && (e.Released.Id == creature.Guid || e.Released.Id == creature.Guid))
             {
+                creature.TargetChanged -= new Creature.TargetChangedEventHandler(OnTargetChanged);
+                creature.HealthChanged -= new EventHandler(OnCreatureHealthChanged);
+                creature.BestDamageChanged -= new EventHandler(creature_BestDamageChanged);
+                SetTarget(null);
                 creature = null;
                 creatureHealth.Text = "";
                 vulnMenu.Visible = false;
@@ -193,8 +198,8 @@ namespace ACPlus
             creature = _creatures[e.ItemGuid];
             if(creature != null)
             {
-                if (creature.LastKnownTarget != null)
-                    SetTarget(wf[creature.LastKnownTarget.Guid]);
+                // A creature with no known target takes the previous one's blip away.
+                SetTarget(creature.LastKnownTarget != null ? wf[creature.LastKnownTarget.Guid] : null);
 
                 creature.TargetChanged += new Creature.TargetChangedEventHandler(OnTargetChanged);
                 creature.HealthChanged += new EventHandler(OnCreatureHealthChanged);
@@ -277,8 +282,9 @@ namespace ACPlus
         private void OnVulnMenuPaint(object sender, HudPaintEventArgs e)
         {
             // Black at alpha 192 of 255 behind the icons, framed by an orange outline.
-            e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(192, 0, 0, 0)), new Rectangle(4, 6, 144, 22));
-            e.Graphics.DrawRectangle(new Pen(Color.Orange), new Rectangle(4, 6, 144, 22));
+            using (SolidBrush back = new SolidBrush(Color.FromArgb(192, 0, 0, 0)))
+                e.Graphics.FillRectangle(back, new Rectangle(4, 6, 144, 22));
+            e.Graphics.DrawRectangle(Pens.Orange, new Rectangle(4, 6, 144, 22));
         }
 
         private void OnMenuMouseEvent(object sender, HudMouseEventArgs e)

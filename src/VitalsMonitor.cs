@@ -170,6 +170,8 @@ namespace ACPlus {
                     manaTop = 638; stamTop = 323; break;
                 case 1280: healthMax = 342; stamMax = 344; manaMax = 346;
                     manaTop = 724; stamTop = 366; break;
+                // Other widths have no bars to click, and the click passes to the game.
+                default: return;
             }
 
             if (e.X >= left && e.X <= left + healthMax) {

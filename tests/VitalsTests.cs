@@ -43,6 +43,11 @@ namespace ACPlus.Tests
                 ClientHost.Lines.Clear();
                 Game.Wait(250);
                 Assert.DoesNotContain(ClientHost.Lines, l => l.StartsWith("cast"));
+
+                // At a width with no bars, a right-click at the left edge passes to the game.
+                ClientHost.Resize(1000, 768);
+                Game.Wait(30);
+                Assert.False(Game.Mouse(Game.WM_RBUTTONDOWN, 10, 12));
             }
         }
 

@@ -82,7 +82,7 @@ namespace ACPlus.InfoHudItems
                 if (_buffManager.TimeTillNextBuff <= 0)
                     _text.Text = "";
                 else
-                    _text.Text = "Buff in " + (_buffManager.TimeTillNextBuff > 3600 ? (_buffManager.TimeTillNextBuff / 3600).ToString() + "h" : "") + (_buffManager.TimeTillNextBuff % 3600 > 60 ? (_buffManager.TimeTillNextBuff % 3600 / 60).ToString() + "m" : "") + (_buffManager.TimeTillNextBuff % 60 > 0 ? (_buffManager.TimeTillNextBuff % 60).ToString() + "s" : "");
+                    _text.Text = "Buff in " + (_buffManager.TimeTillNextBuff >= 3600 ? (_buffManager.TimeTillNextBuff / 3600).ToString() + "h" : "") + (_buffManager.TimeTillNextBuff % 3600 >= 60 ? (_buffManager.TimeTillNextBuff % 3600 / 60).ToString() + "m" : "") + (_buffManager.TimeTillNextBuff % 60 > 0 ? (_buffManager.TimeTillNextBuff % 60).ToString() + "s" : "");
             }
             else
                 _text.Text = _buffManager.BuffsDue.ToString() + " buffs due";
