@@ -26,6 +26,7 @@ namespace ACPlus
 
         internal void Destroy()
         {
+            if (_blip == null) return;
             _blip.OnRadar = false;
             _blip = null;
             _corpse.CorpseHighlightedChanged -= new EventHandler(corpse_CorpseHighlightedChanged);

@@ -57,6 +57,14 @@ namespace ACPlus
             Refresh();
         }
 
+        /// <summary>
+        /// Unhooks the item from the shared timer once its row is gone.
+        /// </summary>
+        internal void Release()
+        {
+            tick.Tick -= new EventHandler(tick_Tick);
+        }
+
         void Refresh()
         {
             TimeSpan age = _corpse.Age;

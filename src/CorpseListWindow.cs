@@ -52,12 +52,17 @@ namespace ACPlus
                 // The row is removed from the list before the map entry, because the lookup needs
                 // that entry.
                 _corpseList.Remove(_displayed[e.Corpse]);
+                _displayed[e.Corpse].Release();
                 _displayed.Remove(e.Corpse);
             }
         }
 
         void CharacterFilter_Logoff(object sender, Decal.Adapter.Wrappers.LogoffEventArgs e)
         {
+            _corpseTracker.CorpseHighlightedChanged -= new EventHandler<CorpseEventArgs>(CorpseTracker_CorpseHighlightedChanged);
+            Decal.Adapter.CoreManager.Current.CharacterFilter.Logoff -= new EventHandler<Decal.Adapter.Wrappers.LogoffEventArgs>(CharacterFilter_Logoff);
+            foreach (CorpseListItem item in _displayed.Values)
+                item.Release();
             Destroy();
         }
     }

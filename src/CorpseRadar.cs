@@ -76,6 +76,12 @@ namespace ACPlus
             _optArrowRed.Changed -= new EventHandler(optArrowColor_Changed);
             _optArrowGreen.Changed -= new EventHandler(optArrowColor_Changed);
             _optArrowBlue.Changed -= new EventHandler(optArrowColor_Changed);
+
+            // The blips go with the component; Startup makes them again if they are shown.
+            _corpseTracker.CorpseCreated -= new EventHandler<CorpseEventArgs>(_corpseTracker_CorpseCreated);
+            foreach (CorpseRadarBlip blip in _blips.Values)
+                blip.Destroy();
+            _blips.Clear();
         }
 
         void optArrowColor_Changed(object sender, EventArgs e)

@@ -155,8 +155,8 @@ namespace ACPlus
 
         public override string ToString()
         {
-            // Reads the name from the world filter again rather than the cached Name.
-            return wf[guid].Name + ": Dying " + Dying + ", Attacking " + (_target == null ? "Nothing" : _target.Name);
+            // The cached Name serves after the creature has left the world.
+            return Name + ": Dying " + Dying + ", Attacking " + (_target == null ? "Nothing" : _target.Name);
         }
         #endregion
     }

@@ -19,14 +19,19 @@ namespace ACPlus
 
         public CreatureDB()
         {
-            // No external entities or DTDs are resolved while loading.
+            // No external entities or DTDs are resolved while loading. With no file there is no
+            // database: every weakness reads "Unknown" and nothing is stored or saved.
             xmlCreatureDoc.XmlResolver = null;
-            xmlCreatureDoc.Load(filename);
+            if (File.Exists(filename))
+                xmlCreatureDoc.Load(filename);
+            else
+                xmlCreatureDoc = null;
         }
 
         internal override void Shutdown()
         {
-            xmlCreatureDoc.Save(filename);
+            if (xmlCreatureDoc != null)
+                xmlCreatureDoc.Save(filename);
         }
 
         /// <summary>
@@ -71,6 +76,8 @@ namespace ACPlus
             }
             else
             {
+                if (node.Attributes["vuln"] == null)
+                    node.Attributes.Append(xmlCreatureDoc.CreateAttribute("vuln"));
                 node.Attributes["vuln"].Value = vuln; 
             }
         }

@@ -126,9 +126,10 @@ namespace ACPlus
         void _creatureOpts_Added(object sender, OptionEventArgs e)
         {
             e.Option.Changed += new EventHandler(creatureOpt_Changed);
-            // GetByName is not filtered by object class here, unlike the CreateObject path.
+            // Only monsters of that name are tracked, as on the startup and CreateObject paths.
             foreach (WorldObject wo in _wf.GetByName((e.Option as Option<bool>).Index))
             {
+                if (wo.ObjectClass != ObjectClass.Monster) continue;
                 _creatures.Add(wo.Id, new RadarBlip(_blipType, wo));
                 _highlightCount++;
             }

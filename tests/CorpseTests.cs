@@ -57,9 +57,13 @@ namespace ACPlus.Tests
                 Game.Click(arrows);
                 Assert.Empty(ClientHost.Markers);
 
-                // Opening a corpse shows its contents (game event 0x196).
+                // Opening a corpse shows its contents (game event 0x196). Its row is no longer kept up to date.
+                GUI.Label opened = Game.Find<GUI.Label>(rows, "lblName");
                 ClientHost.Receive(new Message(0xF7B0, "event=0x196", "container=" + Kill));
                 Assert.Equal("Mite", Game.Find<GUI.Label>(rows, "lblName").Text);
+                opened.Text = "";
+                Game.Wait(1100);
+                Assert.Equal("", opened.Text);
 
                 game.Component<CorpseTracker>("Corpse Tracker").ListWindow.Visible = true;
                 Game.Wait(30);

@@ -151,6 +151,14 @@ namespace ACPlus.Tests
                     Assert.Contains("<creature name=\"Drudge's Pet\" vuln=\"Cold\" />", saved);
                     Assert.Contains("<creature name=\"Mite\" vuln=\"Fire\" />", saved);
                 }
+
+                // With no file yet, the database still starts and knows no weakness.
+                File.Delete(DbPath);
+                using (Game game = new Game().LoggedIn())
+                {
+                    Assert.Equal("Unknown", game.Component<CreatureDB>("Creature Database").GetVuln("Mite"));
+                    ClientHost.Logoff();
+                }
             }
             finally
             {
