@@ -154,7 +154,7 @@ namespace ACPlus
 
                 // If another entry under the same parent already uses the new index, this throws
                 // before anything changes.
-                if (_option.ParentNode.SelectSingleNode("option[@index=" + (value.Contains("'") ? ("concat('" + value.Replace("'", "', \"'\", '") + "')") : ("'" + value + "'")) + "]") != null)
+                if (_option.ParentNode.SelectSingleNode("option[@index=" + XPathLiteral(value) + "]") != null)
                 {
                     throw new DuplicateNameException();
                 }

@@ -26,6 +26,16 @@ namespace ACPlus
 
         public event EventHandler Changed;
 
+        /// <summary>
+        /// An index as an XPath literal. XPath 1.0 literals cannot escape quotes, so an index with
+        /// an apostrophe is split into concat pieces: Drudge's Pet becomes
+        /// concat('Drudge', "'", 's Pet').
+        /// </summary>
+        internal static string XPathLiteral(string index)
+        {
+            return index.Contains("'") ? ("concat('" + index.Replace("'", "', \"'\", '") + "')") : ("'" + index + "'");
+        }
+
         public abstract string Description { get; set; }
     }
 }

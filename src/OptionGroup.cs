@@ -279,7 +279,7 @@ namespace ACPlus
                 }
 
                 // Only sibling groups are checked for the new index.
-                if (_base.ParentNode.SelectSingleNode("group[@index=" + (value.Contains("'") ? ("concat('" + value.Replace("'", "', \"'\", '") + "')") : ("'" + value + "'")) + "]") != null)
+                if (_base.ParentNode.SelectSingleNode("group[@index=" + XPathLiteral(value) + "]") != null)
                 {
                     throw new DuplicateNameException();
                 }

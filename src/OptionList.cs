@@ -85,7 +85,7 @@ namespace ACPlus
             Option<T> removed = _options[index];
             _options.Remove(index);
             // The element is found by its index attribute, separately from the dictionary entry.
-            _base.RemoveChild(_base.SelectSingleNode("*[@index=" + (index.Contains("'") ? ("concat('" + index.Replace("'", "', \"'\", '") + "')") : ("'" + index + "'")) + "]"));
+            _base.RemoveChild(_base.SelectSingleNode("*[@index=" + XPathLiteral(index) + "]"));
 
             try
             {
