@@ -14,12 +14,14 @@ namespace ACPlus.Tests
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            IWebProxy saved = WebRequest.DefaultWebProxy;
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
             try
             {
-                using (new Game().LoggedIn())
+                using (Game game = new Game())
                 {
+                    // Set once the Game is made: the first one made, and each Dispose, send the posts
+                    // to a port where nothing answers.
+                    WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
+                    game.LoggedIn();
                     string connect = Post(listener, "?connect ");
                     ClientHost.Logoff();
                     string disconnect = Post(listener, "?disconnect ");
@@ -30,7 +32,6 @@ namespace ACPlus.Tests
             }
             finally
             {
-                WebRequest.DefaultWebProxy = saved;
                 listener.Stop();
             }
         }
