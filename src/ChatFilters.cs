@@ -91,10 +91,10 @@ namespace ACPlus
 
         private void CreateFilter(string name, string regexp, int color)
         {
-            OptionGroup evades = (Core.CharacterOptions["filters"] as OptionGroupList).Add(name);
-            evades.Add<bool>("enabled", false);
-            evades.Add<string>("regexp", regexp);
-            evades.Add<int>("color", color);
+            OptionGroup filter = (Core.CharacterOptions["filters"] as OptionGroupList).Add(name);
+            filter.Add<bool>("enabled", false);
+            filter.Add<string>("regexp", regexp);
+            filter.Add<int>("color", color);
         }
     }
 }
