@@ -78,10 +78,10 @@ namespace ACPlus
                 // silently left out.
                 if (t.IsSubclassOf(typeof(PluginComponent)))
                 {
-                    object[] par = t.GetCustomAttributes(typeof(FriendlyNameAttribute), false);
-                    if (par.Length != 0)
+                    object[] attributes = t.GetCustomAttributes(typeof(FriendlyNameAttribute), false);
+                    if (attributes.Length != 0)
                     {
-                        string name = (par[0] as FriendlyNameAttribute).Name;
+                        string name = (attributes[0] as FriendlyNameAttribute).Name;
                         try
                         {
                             _components.Add(name, Activator.CreateInstance(t) as PluginComponent);
@@ -348,13 +348,13 @@ namespace ACPlus
         /// One handler may be listed under several ids. If it is registered twice for the same id,
         /// it runs twice per message.
         /// </summary>
-        private static void AddMessageHandler(IDictionary<int, List<MessageHandler>> handlerType, MessageHandler handler, IEnumerable<int> types)
+        private static void AddMessageHandler(IDictionary<int, List<MessageHandler>> handlers, MessageHandler handler, IEnumerable<int> types)
         {
             foreach (int type in types)
             {
-                if (!handlerType.ContainsKey(type))
-                    handlerType.Add(type, new List<MessageHandler>());
-                handlerType[type].Add(handler);
+                if (!handlers.ContainsKey(type))
+                    handlers.Add(type, new List<MessageHandler>());
+                handlers[type].Add(handler);
             }
         }
 
