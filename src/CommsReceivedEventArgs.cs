@@ -6,9 +6,9 @@ namespace ACPlus
 {
     public class CommsReceivedEventArgs : EventArgs
     {
-        internal CommsReceivedEventArgs(string commsData)
+        internal CommsReceivedEventArgs(string text)
         {
-            StringReader reader = new StringReader(commsData);
+            StringReader reader = new StringReader(text);
 
             // The first line is the command. Later lines split at the first colon: "a:b:c" gives
             // key "a" and value "b:c".
