@@ -35,9 +35,9 @@ namespace ACPlus
                 {
                     // Task progress is shown once only, because _critterMax is cleared after it is
                     // appended.
-                    string s = (_critterMax > 0 ? " [" + _critterCount + "/" + _critterMax + "]" : "");
+                    string progress = (_critterMax > 0 ? " [" + _critterCount + "/" + _critterMax + "]" : "");
                     e.Eat = true;
-                    Core.Hooks.AddChatText(xp + s, e.Target);
+                    Core.Hooks.AddChatText(xp + progress, e.Target);
                     _critterMax = 0;
                 }
             }
@@ -50,16 +50,16 @@ namespace ACPlus
                     // 16 is the length of "You have killed ", and the count runs up to the next
                     // space. For example, "You have killed 12 Drudges! You must kill 20 ..." gives
                     // 12 here and 20 below.
-                    string temp = e.Text.Remove(0, 16).Trim();
-                    _critterCount = int.Parse(temp.Remove(temp.IndexOf(' ')));
+                    string rest = e.Text.Remove(0, 16).Trim();
+                    _critterCount = int.Parse(rest.Remove(rest.IndexOf(' ')));
 
                     if (e.Text.Contains("Your task is complete!"))
                         _critterMax = _critterCount;
                     else
                     {
                         // 10 is the length of "must kill ".
-                        temp = e.Text.Remove(0, e.Text.IndexOf("must kill ") + 10);
-                        _critterMax = int.Parse(temp.Remove(temp.IndexOf(' ')));
+                        rest = e.Text.Remove(0, e.Text.IndexOf("must kill ") + 10);
+                        _critterMax = int.Parse(rest.Remove(rest.IndexOf(' ')));
                     }
                     e.Eat = true;
                 }
