@@ -54,9 +54,7 @@ namespace ACPlus
             // item. The queue is locked, since the threads dequeue while later sends enqueue.
             lock (PendingUpload)
                 PendingUpload.Enqueue(new CommsData { Command = command, Content = content });
-            ThreadStart ts = ThreadPost;
-            Thread thread = new Thread(ts);
-            thread.Start();
+            new Thread(ThreadPost).Start();
         }
 
         private static void ThreadPost()
