@@ -58,8 +58,8 @@ namespace ACPlus.GUI
             _bar.StartDrag();
 
             Int32 barScrollY;
-            Int32 barMin;
-            Int32 barMax;
+            Int32 originMin;
+            Int32 originMax;
             Int32 newOriginY;
 
             // Pixels the bar can travel. Zero when the bar fills the trench; returning then avoids
@@ -68,12 +68,12 @@ namespace ACPlus.GUI
 
             if (barScrollY == 0) return;
 
-            barMin = _parent.ClientArea.Top;
-            barMax = _parent.ClientArea.Bottom - _parent.Position.Height;
+            originMin = _parent.ClientArea.Top;
+            originMax = _parent.ClientArea.Bottom - _parent.Position.Height;
             // Maps the bar's offset below the up arrow, plus the drag delta, linearly onto the
             // origin range. Example: trench 200, bar 50 gives travel 150. With range 0 to 300, an
             // offset of 75 gives origin 150.
-            newOriginY = (Int32)Math.Round((Double)((_bar.Position.Top - 16 + e.YMoved) * (barMax - barMin)) / barScrollY, 0) + barMin;
+            newOriginY = (Int32)Math.Round((Double)((_bar.Position.Top - 16 + e.YMoved) * (originMax - originMin)) / barScrollY, 0) + originMin;
 
             if (newOriginY > _parent.ClientArea.Bottom - _parent.Position.Height)
                 newOriginY = _parent.ClientArea.Bottom - _parent.Position.Height;
@@ -153,27 +153,27 @@ namespace ACPlus.GUI
         {
             base.RecalculatePosition();
 
-            Int32 svHeight;
+            Int32 trenchHeight;
             Int32 barHeight;
-            Int32 barMin;
-            Int32 barMax;
+            Int32 originMin;
+            Int32 originMax;
             Int32 barOffset;
 
             // Trench height: the control's height minus the two 16-pixel arrows.
-            svHeight = Position.Height - 32;
+            trenchHeight = Position.Height - 32;
 
             // Bar height is proportional to the visible fraction, with zero content height treated
             // as 1. Example: parent 100, content 400, trench 200 gives 50. It never goes below 16.
-            barHeight = _parent.Position.Height * svHeight / (_parent.ClientArea.Height == 0 ? 1 : _parent.ClientArea.Height);
+            barHeight = _parent.Position.Height * trenchHeight / (_parent.ClientArea.Height == 0 ? 1 : _parent.ClientArea.Height);
 
             if (barHeight < 16) barHeight = 16;
 
-            barMin = _parent.ClientArea.Top;
-            barMax = _parent.ClientArea.Bottom - _parent.Position.Height;
+            originMin = _parent.ClientArea.Top;
+            originMax = _parent.ClientArea.Bottom - _parent.Position.Height;
 
             // Inverse of the drag mapping. Origin 150 in range 0 to 300, with travel 150, gives
             // offset 75. An empty range pins the bar to the top.
-            barOffset = barMax - barMin == 0 ? 0 : (Int32)Math.Round((Double)((_parent.Origin.Y - barMin) * (svHeight - barHeight)) / (barMax - barMin), 0);
+            barOffset = originMax - originMin == 0 ? 0 : (Int32)Math.Round((Double)((_parent.Origin.Y - originMin) * (trenchHeight - barHeight)) / (originMax - originMin), 0);
 
             if (_bar.Top == barOffset + 16 && _bar.Bottom == barOffset + barHeight + 16) return;
 
