@@ -4,8 +4,8 @@ using System.Drawing;
 namespace ACPlus.GUI
 {
     /// <summary>
-    /// Scrolls the parent by moving its Origin.Y within ClientArea.Top to ClientArea.Bottom minus
-    /// the parent's height. Layout: a 16-pixel arrow at each end, with the trench and bar between
+    /// Scrolls the given container by moving its Origin.Y within ClientArea.Top to ClientArea.Bottom minus
+    /// that container's height. Layout: a 16-pixel arrow at each end, with the trench and bar between
     /// them.
     /// </summary>
     public class VerticalScrollBar : Container
@@ -16,14 +16,14 @@ namespace ACPlus.GUI
         private Picture _barMiddle;
         private Picture _barTop;
         private Picture _barBottom;
-        private Container _parent;
+        private Container _scrolled;
         private Container _bar;
         private Int32 _draggedFrom;
 
-        public VerticalScrollBar(String name, Int32 left, Int32 top, Int32 right, Int32 bottom, Container parent)
+        public VerticalScrollBar(String name, Int32 left, Int32 top, Int32 right, Int32 bottom, Container scrolled)
             :base(name, left, top, right, bottom)
         {
-            _parent = parent;
+            _scrolled = scrolled;
 
             _upArrow = this.Add<Picture>(new Picture("imgUpArrow", 0, 0, 0, 16, 0x4C6C));
             _upArrow.HudMouseEvent += new EventHandler<HudMouseEventArgs>(_upArrow_HudMouseEvent);
@@ -68,21 +68,21 @@ namespace ACPlus.GUI
 
             if (barScrollY == 0) return;
 
-            originMin = _parent.ClientArea.Top;
-            originMax = _parent.ClientArea.Bottom - _parent.Position.Height;
+            originMin = _scrolled.ClientArea.Top;
+            originMax = _scrolled.ClientArea.Bottom - _scrolled.Position.Height;
             // Maps the bar's offset below the up arrow, plus the drag delta, linearly onto the
             // origin range. Example: trench 200, bar 50 gives travel 150. With range 0 to 300, an
             // offset of 75 gives origin 150.
             newOriginY = (Int32)Math.Round((Double)((_bar.Position.Top - 16 + e.YMoved) * (originMax - originMin)) / barScrollY, 0) + originMin;
 
-            if (newOriginY > _parent.ClientArea.Bottom - _parent.Position.Height)
-                newOriginY = _parent.ClientArea.Bottom - _parent.Position.Height;
-            else if (newOriginY < _parent.ClientArea.Top)
-                newOriginY = _parent.ClientArea.Top;
+            if (newOriginY > _scrolled.ClientArea.Bottom - _scrolled.Position.Height)
+                newOriginY = _scrolled.ClientArea.Bottom - _scrolled.Position.Height;
+            else if (newOriginY < _scrolled.ClientArea.Top)
+                newOriginY = _scrolled.ClientArea.Top;
             else
                 _bar.StartDrag();
 
-            _parent.Origin = new Point(_parent.Origin.X, newOriginY);
+            _scrolled.Origin = new Point(_scrolled.Origin.X, newOriginY);
         }
 
         private void _downArrow_HudMouseEvent(object sender, HudMouseEventArgs e)
@@ -91,14 +91,14 @@ namespace ACPlus.GUI
 
             Int32 newOriginY;
 
-            // One click moves 16 pixels, clamped so the parent's bottom never passes the content
+            // One click moves 16 pixels, clamped so the scrolled container's bottom never passes the content
             // bottom.
-            newOriginY = _parent.Origin.Y + 16;
+            newOriginY = _scrolled.Origin.Y + 16;
 
-            if (newOriginY > _parent.ClientArea.Bottom - _parent.Position.Height)
-                newOriginY = _parent.ClientArea.Bottom - _parent.Position.Height;
+            if (newOriginY > _scrolled.ClientArea.Bottom - _scrolled.Position.Height)
+                newOriginY = _scrolled.ClientArea.Bottom - _scrolled.Position.Height;
 
-            _parent.Origin = new Point(_parent.Origin.X, newOriginY);
+            _scrolled.Origin = new Point(_scrolled.Origin.X, newOriginY);
 
             e.Eat = true;
         }
@@ -111,12 +111,12 @@ namespace ACPlus.GUI
             Int32 newOriginY;
 
             // One click moves 16 pixels, clamped at the content top.
-            newOriginY = _parent.Origin.Y - 16;
+            newOriginY = _scrolled.Origin.Y - 16;
 
-            if (newOriginY < _parent.ClientArea.Top)
-                newOriginY = _parent.ClientArea.Top;
+            if (newOriginY < _scrolled.ClientArea.Top)
+                newOriginY = _scrolled.ClientArea.Top;
 
-            _parent.Origin = new Point(_parent.Origin.X, newOriginY);
+            _scrolled.Origin = new Point(_scrolled.Origin.X, newOriginY);
             e.Eat = true;
         }
 
@@ -128,24 +128,24 @@ namespace ACPlus.GUI
             Int32 newOriginY;
 
             // Trench coordinates start below the up arrow, hence the 16 subtracted from the bar's
-            // edges. A click above the bar pages up one parent height, below pages down, and on
+            // edges. A click above the bar pages up one container height, below pages down, and on
             // the bar does nothing.
             if (e.Y < _bar.Top - 16)
             {
-                newOriginY = _parent.Origin.Y - _parent.Position.Height;
-                if (newOriginY < _parent.ClientArea.Top)
-                    newOriginY = _parent.ClientArea.Top;
+                newOriginY = _scrolled.Origin.Y - _scrolled.Position.Height;
+                if (newOriginY < _scrolled.ClientArea.Top)
+                    newOriginY = _scrolled.ClientArea.Top;
             }
             else if (e.Y > _bar.Bottom - 16)
             {
-                newOriginY = _parent.Origin.Y + _parent.Position.Height;
-                if (newOriginY > _parent.ClientArea.Bottom - _parent.Position.Height)
-                    newOriginY = _parent.ClientArea.Bottom - _parent.Position.Height;
+                newOriginY = _scrolled.Origin.Y + _scrolled.Position.Height;
+                if (newOriginY > _scrolled.ClientArea.Bottom - _scrolled.Position.Height)
+                    newOriginY = _scrolled.ClientArea.Bottom - _scrolled.Position.Height;
             }
             else
                 return;
 
-            _parent.Origin = new Point(_parent.Origin.X, newOriginY);
+            _scrolled.Origin = new Point(_scrolled.Origin.X, newOriginY);
             e.Eat = true;
         }
 
@@ -163,17 +163,17 @@ namespace ACPlus.GUI
             trenchHeight = Position.Height - 32;
 
             // Bar height is proportional to the visible fraction, with zero content height treated
-            // as 1. Example: parent 100, content 400, trench 200 gives 50. It never goes below 16.
-            barHeight = _parent.Position.Height * trenchHeight / (_parent.ClientArea.Height == 0 ? 1 : _parent.ClientArea.Height);
+            // as 1. Example: container 100, content 400, trench 200 gives 50. It never goes below 16.
+            barHeight = _scrolled.Position.Height * trenchHeight / (_scrolled.ClientArea.Height == 0 ? 1 : _scrolled.ClientArea.Height);
 
             if (barHeight < 16) barHeight = 16;
 
-            originMin = _parent.ClientArea.Top;
-            originMax = _parent.ClientArea.Bottom - _parent.Position.Height;
+            originMin = _scrolled.ClientArea.Top;
+            originMax = _scrolled.ClientArea.Bottom - _scrolled.Position.Height;
 
             // Inverse of the drag mapping. Origin 150 in range 0 to 300, with travel 150, gives
             // offset 75. An empty range pins the bar to the top.
-            barOffset = originMax - originMin == 0 ? 0 : (Int32)Math.Round((Double)((_parent.Origin.Y - originMin) * (trenchHeight - barHeight)) / (originMax - originMin), 0);
+            barOffset = originMax - originMin == 0 ? 0 : (Int32)Math.Round((Double)((_scrolled.Origin.Y - originMin) * (trenchHeight - barHeight)) / (originMax - originMin), 0);
 
             if (_bar.Top == barOffset + 16 && _bar.Bottom == barOffset + barHeight + 16) return;
 
