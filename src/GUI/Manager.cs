@@ -232,8 +232,6 @@ namespace ACPlus.GUI
                     _lastY = y;
 
                     //Process the event as needed
-                    int newX = x;
-                    int newY = y;
                     // Elements the pointer has left get OnLeave, those it has entered OnEnter.
                     List<Element> pointingAt = new List<Element>();
                     FindPointingAt(this, x, y, pointingAt);
@@ -253,12 +251,12 @@ namespace ACPlus.GUI
                     {
                         // The offset is measured from the drag start. A drag started at (50,40)
                         // and now at (70,45) reports (20,5).
-                        _dragging.OnDrag(newX, newY, x - _draggedFromX, y - _draggedFromY);
+                        _dragging.OnDrag(x, y, x - _draggedFromX, y - _draggedFromY);
                         // Releasing any mouse button ends the drag, not only the button that began
                         // it.
                         if (e.Msg == WM_LBUTTONUP || e.Msg == WM_RBUTTONUP || e.Msg == WM_MBUTTONUP)
                         {
-                            _dragging.OnDragEnd(newX, newY, x - _draggedFromX, y - _draggedFromY);
+                            _dragging.OnDragEnd(x, y, x - _draggedFromX, y - _draggedFromY);
                             _dragging = null;
                         }
                     }

@@ -71,8 +71,7 @@ namespace ACPlus.GUI
             {
                 // Every KeyDown raises TextChanged and is eaten, even Left, Right, Enter or
                 // unlisted keys that leave the text unchanged.
-                Key k = (Key)e.Key;
-                switch (k)
+                switch ((Key)e.Key)
                 { 
                     case Key.Backspace:
                         if (_caretPos <= 0) break;
