@@ -149,7 +149,7 @@ namespace ACPlus.GUI
         /// </summary>
         internal override void OnMouseEvent(int x, int y, WindowMessageEventArgs e)
         {
-            if (e.Msg != 0x0201) return;
+            if (e.Msg != (int)HudMouseEventType.LeftButtonDown) return;
             e.Eat = true;
             // Without a group, a click toggles the box. In a group, clicking an already checked
             // member leaves it checked.

@@ -133,7 +133,7 @@ namespace ACPlus.GUI
 
         internal override void OnMouseEvent(int x, int y, Decal.Adapter.WindowMessageEventArgs e)
         {
-            if (e.Msg == 513) // lbuttondown
+            if (e.Msg == (int)HudMouseEventType.LeftButtonDown)
             {
                 e.Eat = true;
 
