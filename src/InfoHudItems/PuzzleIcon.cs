@@ -30,7 +30,7 @@ namespace ACPlus.InfoHudItems
             for (int i = 0; i < 18; i++)
             {
                 tiles[i] = puzzleWindow.Add(new GUI.Picture("imgTileImage" + i, (i % 6) * 32, (i / 6) * 32, (i % 6) * 32 + 32, (i / 6) * 32 + 32, tileImages[i]));
-                tiles[i].HudMouseEvent += new EventHandler<HudMouseEventArgs>(PuzzleIcon_HudMouseEvent);
+                tiles[i].HudMouseEvent += new EventHandler<HudMouseEventArgs>(Tile_HudMouseEvent);
                 tiles[i].Tag = i;
                 // The board starts solved, with slot 5 as the gap.
                 current[i] = i;
@@ -66,18 +66,18 @@ namespace ACPlus.InfoHudItems
 
             for (int i = 0; i < 1000; i++)
             {
-                int temp = neighbours[gap][r.Next(neighbours[gap].Count)];
-                int temp2 = current[temp];
-                current[temp] = current[gap];
-                current[gap] = temp2;
-                gap = temp;
+                int slot = neighbours[gap][r.Next(neighbours[gap].Count)];
+                int tile = current[slot];
+                current[slot] = current[gap];
+                current[gap] = tile;
+                gap = slot;
             }
 
             for (int i = 0; i < 18; i++)
                 tiles[i].Image = (gap == i ? 4557 : tileImages[current[i]]);
         }
 
-        private void PuzzleIcon_HudMouseEvent(object sender, HudMouseEventArgs e)
+        private void Tile_HudMouseEvent(object sender, HudMouseEventArgs e)
         {
             e.Eat = true;
             // A gap of -1 means solved, and clicks are ignored until the next scramble.
