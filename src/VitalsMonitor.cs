@@ -151,25 +151,25 @@ namespace ACPlus {
             int healthMax = 0;
             int stamMax = 0;
             int manaMax = 0;
-            int manaTop = 0;
-            int stamTop = 0;
+            int manaLeft = 0;
+            int stamLeft = 0;
 
             // Bar geometry is listed only for these window widths. This table is repeated in
             // OnHudPaint, and both copies must change together or clicks and markers will
             // disagree.
             switch (Core.DecalWindow.Width) {
                 case 800: healthMax = 188; stamMax = 189; manaMax = 190;
-                    manaTop = 401; stamTop = 205; break;
+                    manaLeft = 401; stamLeft = 205; break;
                 case 960: healthMax = 239; stamMax = 241; manaMax = 242;
-                    manaTop = 508; stamTop = 258; break;
+                    manaLeft = 508; stamLeft = 258; break;
                 case 1024: healthMax = 260; stamMax = 261; manaMax = 262;
-                    manaTop = 552; stamTop = 280; break;
+                    manaLeft = 552; stamLeft = 280; break;
                 case 1088: healthMax = 281; stamMax = 283; manaMax = 283;
-                    manaTop = 595; stamTop = 301; break;
+                    manaLeft = 595; stamLeft = 301; break;
                 case 1152: healthMax = 301; stamMax = 303; manaMax = 304;
-                    manaTop = 638; stamTop = 323; break;
+                    manaLeft = 638; stamLeft = 323; break;
                 case 1280: healthMax = 342; stamMax = 344; manaMax = 346;
-                    manaTop = 724; stamTop = 366; break;
+                    manaLeft = 724; stamLeft = 366; break;
                 // Other widths have no bars to click, and the click passes to the game.
                 default: return;
             }
@@ -178,10 +178,10 @@ namespace ACPlus {
                 // At width 1024, a click at x=140 gives (140+2-10)*100/260 = 50. The painted
                 // marker for 50 is at 10+260*50/100 = 140.
                 _minimumHealth.Value = (e.X + 2 - left) * 100 / healthMax;
-            } else if (e.X >= stamTop && e.X <= stamTop + stamMax) {
-                _minimumStamina.Value = (e.X + 2 - stamTop) * 100 / stamMax;
-            } else if (e.X >= manaTop && e.X <= manaTop + manaMax) {
-                _minimumMana.Value = (e.X + 2 - manaTop) * 100 / manaMax;
+            } else if (e.X >= stamLeft && e.X <= stamLeft + stamMax) {
+                _minimumStamina.Value = (e.X + 2 - stamLeft) * 100 / stamMax;
+            } else if (e.X >= manaLeft && e.X <= manaLeft + manaMax) {
+                _minimumMana.Value = (e.X + 2 - manaLeft) * 100 / manaMax;
             } else return;
 
             // The click is eaten only when it lands on a bar, so other right-clicks reach the
@@ -254,28 +254,28 @@ namespace ACPlus {
             int healthMax = 0;
             int stamMax = 0;
             int manaMax = 0;
-            int manaTop = 0;
-            int stamTop = 0;
+            int manaLeft = 0;
+            int stamLeft = 0;
 
             switch (Core.DecalWindow.Width) {
                 case 800: healthMax = 188; stamMax = 189; manaMax = 190;
-                    manaTop = 401; stamTop = 205; break;
+                    manaLeft = 401; stamLeft = 205; break;
                 case 960: healthMax = 239; stamMax = 241; manaMax = 242;
-                    manaTop = 508; stamTop = 258; break;
+                    manaLeft = 508; stamLeft = 258; break;
                 case 1024: healthMax = 260; stamMax = 261; manaMax = 262;
-                    manaTop = 552; stamTop = 280; break;
+                    manaLeft = 552; stamLeft = 280; break;
                 case 1088: healthMax = 281; stamMax = 283; manaMax = 283;
-                    manaTop = 595; stamTop = 301; break;
+                    manaLeft = 595; stamLeft = 301; break;
                 case 1152: healthMax = 301; stamMax = 303; manaMax = 304;
-                    manaTop = 638; stamTop = 323; break;
+                    manaLeft = 638; stamLeft = 323; break;
                 case 1280: healthMax = 342; stamMax = 344; manaMax = 346;
-                    manaTop = 724; stamTop = 366; break;
+                    manaLeft = 724; stamLeft = 366; break;
             }
 
             // Each marker sits the threshold's percentage of the way along its bar.
             int hh = left + healthMax * (int)_minimumHealth / 100;
-            int sh = stamTop + stamMax * (int)_minimumStamina / 100;
-            int mh = manaTop + manaMax * (int)_minimumMana / 100;
+            int sh = stamLeft + stamMax * (int)_minimumStamina / 100;
+            int mh = manaLeft + manaMax * (int)_minimumMana / 100;
 
             // Four lines each step 1 px further left, start 2 px lower and have lower alpha (255,
             // 192, 128, 64). Together they form a fading wedge whose right edge is one pixel left
