@@ -89,7 +89,7 @@ namespace ACPlus
             // For each spell family: how many debuffs it has, the one with the highest Adjustment
             // (used for the icon) and the longest TimeRemaining (used for the timer). These can
             // come from different enchantments.
-            Dictionary<int, int> family = new Dictionary<int, int>();
+            Dictionary<int, int> familyCount = new Dictionary<int, int>();
             Dictionary<int, EnchantmentWrapper> ench = new Dictionary<int, EnchantmentWrapper>();
             Dictionary<int, int> maxDur = new Dictionary<int, int>();
 
@@ -100,9 +100,9 @@ namespace ACPlus
                     // Enchantments with Duration -1 are never shown.
                     if (enchantment.Duration == -1)
                         continue;
-                    if (!family.ContainsKey(enchantment.Family))
-                        family[enchantment.Family] = 0;
-                    family[enchantment.Family]++;
+                    if (!familyCount.ContainsKey(enchantment.Family))
+                        familyCount[enchantment.Family] = 0;
+                    familyCount[enchantment.Family]++;
                     if (!ench.ContainsKey(enchantment.Family) || ench[enchantment.Family].Adjustment < enchantment.Adjustment)
                         ench[enchantment.Family] = enchantment;
                     if (!maxDur.ContainsKey(enchantment.Family) || maxDur[enchantment.Family] < enchantment.TimeRemaining)
@@ -112,7 +112,7 @@ namespace ACPlus
 
             // Life Magic icons go in the top row at y 0, all others at y 48. Each row holds 16
             // icons drawn right to left: row 0 at x 540, row 15 at x 0.
-            int war = 0, life = 0;
+            int other = 0, life = 0;
             // Semi-transparent black backing (alpha 80) placed behind each timer text.
             System.Drawing.Bitmap blackTimerBack = new System.Drawing.Bitmap(30, 11);
             System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(blackTimerBack);
@@ -134,7 +134,7 @@ namespace ACPlus
                     }
                     else
                     {
-                        row = war++;
+                        row = other++;
                         yAdj = 48;
                     }
 
@@ -156,16 +156,16 @@ namespace ACPlus
 
                     // The stack count is drawn only for more than one debuff. The black copy is
                     // offset by one pixel as a shadow.
-                    if (family[f] > 1)
+                    if (familyCount[f] > 1)
                     {
                         hud.BeginText("Arial", 14);
                         hud.WriteText(
-                        family[f].ToString(),
+                        familyCount[f].ToString(),
                         Color.Black,
                         WriteTextFormats.Center,
                         new System.Drawing.Rectangle(2 + (15 - row) * 36, 16 + yAdj, 11, 11));
                         hud.WriteText(
-                        family[f].ToString(),
+                        familyCount[f].ToString(),
                         Color.White,
                         WriteTextFormats.Center,
                         new System.Drawing.Rectangle(3 + (15 - row) * 36, 17 + yAdj, 11, 11));
@@ -181,7 +181,7 @@ namespace ACPlus
             blackTimerBack.Dispose();
 
             // With nothing drawn the hud stays alive but fully transparent.
-            hud.Alpha = war + life > 0 ? 255 : 0;
+            hud.Alpha = other + life > 0 ? 255 : 0;
             hud.Enabled = true;
         }
         System.Windows.Forms.Timer ticker;
