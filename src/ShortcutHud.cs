@@ -108,7 +108,7 @@ namespace ACPlus
 
         private void OnHudPaint(object sender, HudPaintEventArgs e)
         {
-            Font NameFont = new Font("Arial", 9);
+            Font countFont = new Font("Arial", 9);
             string Count;
             for (int i = 0; i < 9; i++)
             {
@@ -119,14 +119,14 @@ namespace ACPlus
                     Count = wf[cf.Shortcut(i)].Values(LongValueKey.StackCount).ToString();                    
                     // Four black copies, each shifted one pixel up, down, left or right, outline
                     // the white text. Slot i starts at x = 2 + 32·i, so slot 3 is at x = 98.
-                    e.Graphics.DrawString(Count, NameFont, Brushes.Black, new PointF(2 + i * 32, 19));
-                    e.Graphics.DrawString(Count, NameFont, Brushes.Black, new PointF(2 + i * 32, 17));
-                    e.Graphics.DrawString(Count, NameFont, Brushes.Black, new PointF(3 + i * 32, 18));
-                    e.Graphics.DrawString(Count, NameFont, Brushes.Black, new PointF(1 + i * 32, 18));
-                    e.Graphics.DrawString(Count, NameFont, Brushes.White, new PointF(2 + i * 32, 18));
+                    e.Graphics.DrawString(Count, countFont, Brushes.Black, new PointF(2 + i * 32, 19));
+                    e.Graphics.DrawString(Count, countFont, Brushes.Black, new PointF(2 + i * 32, 17));
+                    e.Graphics.DrawString(Count, countFont, Brushes.Black, new PointF(3 + i * 32, 18));
+                    e.Graphics.DrawString(Count, countFont, Brushes.Black, new PointF(1 + i * 32, 18));
+                    e.Graphics.DrawString(Count, countFont, Brushes.White, new PointF(2 + i * 32, 18));
                 }
             }
-            NameFont.Dispose();
+            countFont.Dispose();
         }
 
     }
