@@ -74,9 +74,9 @@ namespace ACPlus
 
             // Each icon's Tag holds its vulnIcons key, which OnMenuMouseEvent writes into
             // BestDamage; icons sit 20 pixels apart but are 32 wide, so neighbours overlap.
-            Picture imgVulnMelee = vulnMenu.Add(new Picture("imgSlash", 0, 0, 32, 32, this.vulnIcons["Slash"]));
-            imgVulnMelee.HudMouseEvent += new EventHandler<HudMouseEventArgs>(OnMenuMouseEvent);
-            imgVulnMelee.Tag = "Slash";
+            Picture imgVulnSlash = vulnMenu.Add(new Picture("imgSlash", 0, 0, 32, 32, this.vulnIcons["Slash"]));
+            imgVulnSlash.HudMouseEvent += new EventHandler<HudMouseEventArgs>(OnMenuMouseEvent);
+            imgVulnSlash.Tag = "Slash";
 
             Picture imgVulnPierce = vulnMenu.Add(new Picture("imgPierce", 20, 0, 52, 32, this.vulnIcons["Pierce"]));
             imgVulnPierce.HudMouseEvent += new EventHandler<HudMouseEventArgs>(OnMenuMouseEvent);
