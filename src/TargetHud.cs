@@ -164,7 +164,7 @@ namespace ACPlus
             // Unhooks the selected creature, takes its target's blip away, clears the health text
             // and closes the weakness menu when it leaves the world; the HUD's visibility is not
             // changed here.
-            if (creature != null && (e.Released.Id == creature.Guid || e.Released.Id == creature.Guid))
+            if (creature != null && e.Released.Id == creature.Guid)
             {
                 creature.TargetChanged -= new Creature.TargetChangedEventHandler(OnTargetChanged);
                 creature.HealthChanged -= new EventHandler(OnCreatureHealthChanged);
