@@ -35,9 +35,8 @@ namespace ACPlus
         private int lastForceRebuff;
         private Option<bool> enabled;
         /// <summary>
-        /// The success rate that CastBuff passes to GetBestSpell. IsDue, NextBuff and
-        /// RefreshActiveBuffs use a literal 60 instead. If only one side changes, a buff can be
-        /// judged weaker than a spell CastBuff would never pick, and it stays due forever.
+        /// The success rate passed to GetBestSpell by CastBuff, IsDue, NextBuff and
+        /// RefreshActiveBuffs, so a buff is judged against the same best spell CastBuff picks.
         /// </summary>
         private static int buffsuccessRate = 60;
         private Option<bool> useGems;
@@ -309,7 +308,7 @@ namespace ACPlus
                     {
                         continue;
                     }
-                    int best = Spells.GetBestSpell(active, 60);
+                    int best = Spells.GetBestSpell(active, buffsuccessRate);
                     int bestdiff = best == -1 ? 0 : fs.SpellTable.GetById(best).Difficulty;
                     Buff newBuff = new Buff(active);
                     // Several enchantments can map to one buff. An entry at least as strong as the
@@ -412,13 +411,13 @@ namespace ACPlus
                     }
                     // A result of -1 from GetBestSpell is treated as "nothing castable", so the
                     // buff is never picked.
-                    if (Spells.GetBestSpell(actualBuff.Spell, 60) == -1)
+                    if (Spells.GetBestSpell(actualBuff.Spell, buffsuccessRate) == -1)
                         continue;
                     if (!activeBuffs.ContainsKey(actualBuff))
                     {
                         return buff;
                     }
-                    if (activeBuffs[actualBuff].Difficulty < fs.SpellTable.GetById(Spells.GetBestSpell(actualBuff.Spell, 60)).Difficulty)
+                    if (activeBuffs[actualBuff].Difficulty < fs.SpellTable.GetById(Spells.GetBestSpell(actualBuff.Spell, buffsuccessRate)).Difficulty)
                     {
                         return buff;
                     }
@@ -822,13 +821,13 @@ namespace ACPlus
                     return false;
                 }
             }
-            if (Spells.GetBestSpell(toCheck.Spell, 60) == -1)
+            if (Spells.GetBestSpell(toCheck.Spell, buffsuccessRate) == -1)
                 return false;
             if (!activeBuffs.ContainsKey(ActualBuff(toCheck)))
             {
                 return true;
             }
-            if (activeBuffs[ActualBuff(toCheck)].Difficulty < fs.SpellTable.GetById(Spells.GetBestSpell(toCheck.Spell, 60)).Difficulty)
+            if (activeBuffs[ActualBuff(toCheck)].Difficulty < fs.SpellTable.GetById(Spells.GetBestSpell(toCheck.Spell, buffsuccessRate)).Difficulty)
             {
                 return true;
             }
