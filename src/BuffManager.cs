@@ -393,7 +393,7 @@ namespace ACPlus
                 }
                 Buff next = Buff.None;
                 Buff actualBuff = Buff.None;
-                int nextBuff = Int32.MaxValue;
+                int soonestRemaining = Int32.MaxValue;
                 foreach (Buff buff in _activeProfile.Buffs)
                 {
                     actualBuff = ActualBuff(buff);
@@ -429,10 +429,10 @@ namespace ACPlus
                     {
                         return buff;
                     }
-                    else if (activeBuffs[actualBuff].TimeRemaining < nextBuff)
+                    else if (activeBuffs[actualBuff].TimeRemaining < soonestRemaining)
                     {
                         next = buff;
-                        nextBuff = activeBuffs[actualBuff].TimeRemaining;
+                        soonestRemaining = activeBuffs[actualBuff].TimeRemaining;
                     }
                 }
                 return next;
@@ -789,12 +789,12 @@ namespace ACPlus
         /// <param name="toFind"></param>
         public ActiveBuff GetBuff(Buff toFind)
         { 
-            Buff ab = new Buff(toFind.Spell, ActualTarget(toFind.Spell, toFind.Target));
-            if (!activeBuffs.ContainsKey(ab))
+            Buff actualBuff = new Buff(toFind.Spell, ActualTarget(toFind.Spell, toFind.Target));
+            if (!activeBuffs.ContainsKey(actualBuff))
             {
                 return ActiveBuff.None;
             }
-            return activeBuffs[ab];
+            return activeBuffs[actualBuff];
         }
 
         /// <summary>
