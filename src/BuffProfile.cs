@@ -91,15 +91,15 @@ namespace ACPlus
             get
             {
                 var ret = new List<Buff>();
-                Buff foo;
+                Buff buff;
                 foreach (OptionGroup itemOptions in _itemBuffs)
                     foreach (string buffName in itemOptions["buffs"] as OptionSet)
                     {
                         // Item keys are parsed back to ints, and each Buff targets that item. Buff
                         // is a struct, so Contains matches on spell and target together.
-                        foo = new Buff(Spells.Get(buffName), int.Parse(itemOptions.Index));
-                        if (!ret.Contains(foo))
-                            ret.Add(foo);
+                        buff = new Buff(Spells.Get(buffName), int.Parse(itemOptions.Index));
+                        if (!ret.Contains(buff))
+                            ret.Add(buff);
                     }
 
                 return ret;
@@ -113,12 +113,12 @@ namespace ACPlus
                 // Starts from the pre-buffs so they come first. A self buff equal to a pre-buff is
                 // not added twice.
                 var ret = PreBuffs;
-                Buff foo;
+                Buff buff;
                 foreach (string buffName in _selfBuffs)
                 {
-                    foo = new Buff(Spells.Get(buffName));
-                    if (!ret.Contains(foo))
-                        ret.Add(foo);
+                    buff = new Buff(Spells.Get(buffName));
+                    if (!ret.Contains(buff))
+                        ret.Add(buff);
                 }
                 return ret;
             }
