@@ -45,8 +45,8 @@ namespace ACPlus
             v[2].Add(new Label("lblProfileList", 4, 4, -4, 21, "Arial", 16, System.Drawing.Color.White, "Profiles", Decal.Adapter.Wrappers.WriteTextFormats.Center));
             _lstProfiles = v[2].Add(new ListBox("lstProfiles", 0, 24, 0, -28));
 
-            Button added = v[2].Add(new Button("btnAddNew", 4, -24, -4, -4, "Arial", "New Profile"));
-            added.Clicked += new EventHandler(addProfile_Clicked);
+            Button btnAddNew = v[2].Add(new Button("btnAddNew", 4, -24, -4, -4, "Arial", "New Profile"));
+            btnAddNew.Clicked += new EventHandler(addProfile_Clicked);
         }
 
         void addProfile_Clicked(object sender, EventArgs e)
@@ -114,7 +114,7 @@ namespace ACPlus
             (_profileListItems[_manager.ActiveProfile].GetControlByName("chkSelected") as CheckBox).Checked = true;
         }
 
-        void foo_HudMouseEvent(object sender, HudMouseEventArgs e)
+        void lblName_HudMouseEvent(object sender, HudMouseEventArgs e)
         {
             if (e.Type != HudMouseEventType.LeftButtonDown)
                 return;
@@ -159,8 +159,8 @@ namespace ACPlus
             profile.NameChanged += new EventHandler(profile_NameChanged);
 
             // Starts at x 17, just right of the 17-wide checkbox.
-            Label txt = con.Add(new Label("lblName", 17 + 0, 0, 0, 17, "Arial", 16, Color.White, profile.Name));
-            txt.HudMouseEvent += new EventHandler<HudMouseEventArgs>(foo_HudMouseEvent);
+            Label txt = con.Add(new Label("lblName", 17, 0, 0, 17, "Arial", 16, Color.White, profile.Name));
+            txt.HudMouseEvent += new EventHandler<HudMouseEventArgs>(lblName_HudMouseEvent);
         }
 
         void profile_NameChanged(object sender, EventArgs e)
@@ -182,7 +182,7 @@ namespace ACPlus
 
             (con.GetControlByName("chkSelected") as CheckBox).Changed -= new EventHandler(sel_Changed);
             _group.Remove(con.GetControlByName("chkSelected") as CheckBox);
-            (con.GetControlByName("lblName") as Label).HudMouseEvent -= new EventHandler<HudMouseEventArgs>(foo_HudMouseEvent);
+            (con.GetControlByName("lblName") as Label).HudMouseEvent -= new EventHandler<HudMouseEventArgs>(lblName_HudMouseEvent);
         }
 
         void sel_Changed(object sender, EventArgs e)
