@@ -49,9 +49,9 @@ namespace ACPlus
 
             // The cast age is worked back from the enchantment's elapsed time, scaled by ageError.
             // TimeRemaining divides by ageError to undo this.
-            double buffMath = ageNow - Math.Round(usedTime * BuffManager.ageError, 0);
+            double castAge = ageNow - Math.Round(usedTime * BuffManager.ageError, 0);
 
-            WhenCast = (int)Math.Round(buffMath, 0);
+            WhenCast = (int)Math.Round(castAge, 0);
         }
 
 
