@@ -48,21 +48,21 @@ namespace ACPlus
             if (!fs.SpellTable.GetById(e.SpellId).School.Name.Equals("Item Enchantment")) return; // not an item enchantment
             string s = e.SpellId.ToString();
 
-            OptionGroup osid;
+            OptionGroup itemOptions;
             // Groups are keyed by the target guid in decimal text; the item's name is stored only
             // if the object is known on its first cast.
             if (_items.Contains(e.Target.ToString()))
-                osid = _items[e.Target.ToString()];
+                itemOptions = _items[e.Target.ToString()];
             else
             {
-                osid = _items.Add(e.Target.ToString());
-                osid.AddList<int>("spellid");
+                itemOptions = _items.Add(e.Target.ToString());
+                itemOptions.AddList<int>("spellid");
 
                 if (wf[e.Target] != null)
-                    osid.Description = wf[e.Target].Name;
+                    itemOptions.Description = wf[e.Target].Name;
             }
 
-            OptionList<int> o = osid["spellid"] as OptionList<int>;
+            OptionList<int> o = itemOptions["spellid"] as OptionList<int>;
             // Recasting a spell overwrites its stored age, so only the latest cast counts.
             if (o.Contains(s))
                 o[s].Value = cf.Age;
@@ -136,14 +136,14 @@ namespace ACPlus
                 return TimeSpan.Zero;
 
             // Duration in seconds, scaled by the buff duration modifier.
-            double min = spell.Duration;
-            min *= BuffManager.durationModifier;
+            double duration = spell.Duration;
+            duration *= BuffManager.durationModifier;
 
-            int substracted = Decal.Adapter.CoreManager.Current.CharacterFilter.Age - castTime;
+            int elapsed = Decal.Adapter.CoreManager.Current.CharacterFilter.Age - castTime;
 
             // For example, duration 1800, modifier 1, ageError 1, cast at age 10000 and now 10600:
             // 1800 - 600 = 1200 seconds. The result goes negative once expired.
-            return TimeSpan.FromSeconds(min - (substracted / BuffManager.ageError));
+            return TimeSpan.FromSeconds(duration - (elapsed / BuffManager.ageError));
         }
 
         public event EventHandler<ItemEnchantEventArgs> ItemEnchantCast;
