@@ -43,23 +43,23 @@ namespace ACPlus {
         public bool Heal() {
             if (Core.Hooks.Skill[SkillType.HealingSkill] == 0) return false;
 
-            int prevId = 0;
+            int bestRating = 0;
 
             kitUsing = null;
             foreach (WorldObject item in wf.GetByObjectClass(ObjectClass.HealingKit)) {
                 // A kit counts when it sits directly in the character, has container 0, or sits in
                 // a pack that the character holds.
                 if (item.Container == cf.Id || item.Container == 0 || wf[item.Container].Container == cf.Id) {
-                    int skillrating = item.Values(LongValueKey.Value);
+                    int rating = item.Values(LongValueKey.Value);
                     // A kit with fewer uses left than its structure gets 1000000 added, so it
                     // outranks every kit ranked by Value alone. For example, Value 500 with a
                     // spent use gives 1000500, which beats an unused kit of Value 20000.
                     if (item.Values(LongValueKey.UsesRemaining) < item.Values(LongValueKey.StructureRemaining))
-                        skillrating += 1000000;
+                        rating += 1000000;
                     // The best rating starts at 0, so a kit rated 0 or lower is never picked. On a
                     // tie the kit found first is kept.
-                    if (skillrating > prevId) {
-                        prevId = skillrating;
+                    if (rating > bestRating) {
+                        bestRating = rating;
                         kitUsing = item;
                     }
                 }
