@@ -126,7 +126,7 @@ namespace ACPlus
         /// </summary>
         private Boolean Cast(SpellName[] spells)
         {
-            int spellId, casterGuid;
+            int spellId, targetGuid;
 
             int currentSelection = Core.Hooks.CurrentSelection;
             if (Core.Hooks.CombatMode != CombatState.Magic)
@@ -136,18 +136,18 @@ namespace ACPlus
 
             //If a player is selected, then if that player is attacking a monster, then cast on the monster.
 
-            casterGuid = currentSelection;
-            // The selected player must be in the creature list. casterGuid then holds that
+            targetGuid = currentSelection;
+            // The selected player must be in the creature list. targetGuid then holds that
             // player's last known target, and the selection moves to it only if that target is
             // also tracked and CanAttack.
             if (WorldFilter[currentSelection].ObjectClass == ObjectClass.Player
                 && _creatures[currentSelection] != null)
             {
-                casterGuid = _creatures[currentSelection].LastKnownTarget.Guid;
+                targetGuid = _creatures[currentSelection].LastKnownTarget.Guid;
 
-                if (_creatures[casterGuid] != null
-                    && _creatures[casterGuid].CanAttack)
-                    currentSelection = casterGuid;
+                if (_creatures[targetGuid] != null
+                    && _creatures[targetGuid].CanAttack)
+                    currentSelection = targetGuid;
 
             }
 
