@@ -67,12 +67,12 @@ namespace ACPlus
             {
                 node = xmlCreatureDoc.CreateElement("creature");
                 xmlCreatureDoc.DocumentElement.AppendChild(node);
-                XmlAttribute newAttr = xmlCreatureDoc.CreateAttribute("name");
-                newAttr.Value = creature;
-                node.Attributes.Append(newAttr);
-                XmlAttribute newAttr1 = xmlCreatureDoc.CreateAttribute("vuln");
-                newAttr1.Value = vuln;
-                node.Attributes.Append(newAttr1);
+                XmlAttribute nameAttr = xmlCreatureDoc.CreateAttribute("name");
+                nameAttr.Value = creature;
+                node.Attributes.Append(nameAttr);
+                XmlAttribute vulnAttr = xmlCreatureDoc.CreateAttribute("vuln");
+                vulnAttr.Value = vuln;
+                node.Attributes.Append(vulnAttr);
             }
             else
             {
