@@ -15,7 +15,7 @@ namespace ACPlus
         private Timer _ticker;
 
         private OptionList<int> _weapons;
-        private CreatureDB _creatures;
+        private CreatureDB _creatureDB;
 
         internal override void Startup()
         {
@@ -37,7 +37,7 @@ namespace ACPlus
             _ticker = new Timer() {Interval = 100};
             _ticker.Tick +=new EventHandler(OnTimer);
 
-            _creatures = Core["Creature Database"] as CreatureDB;
+            _creatureDB = Core["Creature Database"] as CreatureDB;
 
             Core.OptionsWindow.Add(new WeaponsList(options));
         }
@@ -121,7 +121,7 @@ namespace ACPlus
             {
                 // GetVuln must return a key of UsageIndex, or the lookup below throws
                 // KeyNotFoundException.
-                string vuln = _creatures.GetVuln(name);
+                string vuln = _creatureDB.GetVuln(name);
 
                 Option<int> weaponId = _weapons[UsageIndex[vuln]];
                 if (weaponId == 0)
