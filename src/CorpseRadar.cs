@@ -14,9 +14,9 @@ namespace ACPlus
     public class CorpseRadar : PluginComponent
     {
         Dictionary<int, CorpseRadarBlip> _blips = new Dictionary<int, CorpseRadarBlip>();
-        Option<int> _optArrowRed;
-        Option<int> _optArrowGreen;
-        Option<int> _optArrowBlue;
+        Option<int> _optBlipRed;
+        Option<int> _optBlipGreen;
+        Option<int> _optBlipBlue;
 
         internal override void Startup()
         {
@@ -28,25 +28,25 @@ namespace ACPlus
             // disabled.
             OptionGroup opts = Core.CharacterOptions.AddGroup("corpsetracker").AddGroup("corpseblip");
 
-            _optArrowRed = opts.Add<int>("red", 255);
-            _optArrowGreen = opts.Add<int>("green", 192);
-            _optArrowBlue = opts.Add<int>("blue", 0);
+            _optBlipRed = opts.Add<int>("red", 255);
+            _optBlipGreen = opts.Add<int>("green", 192);
+            _optBlipBlue = opts.Add<int>("blue", 0);
             _optShowBlip = opts.Add<bool>("enabled", false);
             _optShowBlip.Changed += new EventHandler(optShowBlip_Changed);
 
             // The colour is read once here. Later option changes update BlipColor through
-            // optArrowColor_Changed.
+            // optBlipColor_Changed.
             blipType = new RadarObjType("Corpse", 
                 new[] {332096}, 
                 new int[] { 0 }, 
-                new[] { Color.FromArgb((int)_optArrowRed, (int)_optArrowGreen, (int)_optArrowBlue)}, 
+                new[] { Color.FromArgb((int)_optBlipRed, (int)_optBlipGreen, (int)_optBlipBlue)}, 
                 new[] { Color.Transparent },
                 true);
 
             // Subscribed only after blipType exists, because the handler writes its colour.
-            _optArrowRed.Changed += new EventHandler(optArrowColor_Changed);
-            _optArrowGreen.Changed += new EventHandler(optArrowColor_Changed);
-            _optArrowBlue.Changed += new EventHandler(optArrowColor_Changed);
+            _optBlipRed.Changed += new EventHandler(optBlipColor_Changed);
+            _optBlipGreen.Changed += new EventHandler(optBlipColor_Changed);
+            _optBlipBlue.Changed += new EventHandler(optBlipColor_Changed);
 
             _corpseTracker = Core["Corpse Tracker"] as CorpseTracker;
 
@@ -73,9 +73,9 @@ namespace ACPlus
             // compare equal.
             _optShowBlip.Changed -= new EventHandler(optShowBlip_Changed);
 
-            _optArrowRed.Changed -= new EventHandler(optArrowColor_Changed);
-            _optArrowGreen.Changed -= new EventHandler(optArrowColor_Changed);
-            _optArrowBlue.Changed -= new EventHandler(optArrowColor_Changed);
+            _optBlipRed.Changed -= new EventHandler(optBlipColor_Changed);
+            _optBlipGreen.Changed -= new EventHandler(optBlipColor_Changed);
+            _optBlipBlue.Changed -= new EventHandler(optBlipColor_Changed);
 
             // The blips go with the component; Startup makes them again if they are shown.
             _corpseTracker.CorpseCreated -= new EventHandler<CorpseEventArgs>(_corpseTracker_CorpseCreated);
@@ -84,9 +84,9 @@ namespace ACPlus
             _blips.Clear();
         }
 
-        void optArrowColor_Changed(object sender, EventArgs e)
+        void optBlipColor_Changed(object sender, EventArgs e)
         {
-            blipType.BlipColor = Color.FromArgb((int)_optArrowRed, (int)_optArrowGreen, (int)_optArrowBlue);
+            blipType.BlipColor = Color.FromArgb((int)_optBlipRed, (int)_optBlipGreen, (int)_optBlipBlue);
         }
 
         void optShowBlip_Changed(object sender, EventArgs e)
