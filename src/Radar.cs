@@ -107,7 +107,7 @@ namespace ACPlus
     internal class RadarBlip
     {
         private bool onRadar;
-        private object thisObj;
+        private object blip;
 
         internal RadarBlip(RadarObjType type, Decal.Adapter.Wrappers.WorldObject target)
         {
@@ -123,7 +123,7 @@ namespace ACPlus
             object instance = radarType.InvokeMember("Instance", BindingFlags.Static |
                 BindingFlags.Public | BindingFlags.GetProperty, null, null, new object[0]);
             // The returned handle is what later Add and Remove calls pass back.
-            this.thisObj = radarType.InvokeMember("AddObject", BindingFlags.Instance | BindingFlags.Public |
+            this.blip = radarType.InvokeMember("AddObject", BindingFlags.Instance | BindingFlags.Public |
                 BindingFlags.InvokeMethod, null, instance, new object[] { type.Type, target });
             this.onRadar = true;
         }
@@ -145,10 +145,10 @@ namespace ACPlus
 
                 if (value == true)
                     radarType.InvokeMember("AddObject", BindingFlags.Instance | BindingFlags.Public |
-                        BindingFlags.InvokeMethod, null, instance, new object[] { this.thisObj });
+                        BindingFlags.InvokeMethod, null, instance, new object[] { this.blip });
                 else
                     radarType.InvokeMember("RemoveObject", BindingFlags.Instance | BindingFlags.Public |
-                        BindingFlags.InvokeMethod, null, instance, new object[] { this.thisObj });
+                        BindingFlags.InvokeMethod, null, instance, new object[] { this.blip });
             }
         }
     }
