@@ -55,9 +55,7 @@ namespace ACPlus
 
 		private void WeaponsAdded(object sender, OptionEventArgs e)
 		{
-			Option<int> weapon = e.Option as Option<int>;
-
-			Set(weapon, true);
+			Set(e.Option as Option<int>, true);
 		}
 
 		private void BtnAddClicked(object sender, EventArgs e)
